@@ -1,0 +1,339 @@
+using System.IO;
+using Autodesk.AutoCAD.Geometry;
+
+namespace IxteNor
+{
+    internal class IsgReader
+    {
+        internal static bool ReadHeader(string fileName, ref GeoidModelFile gmf)
+        {
+
+            FileInfo fileInfo = new FileInfo(fileName);
+            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+
+            string modelName = "";
+            double minLat = 0.0;
+            double maxLat = 0.0;
+            double minLon = 0.0;
+            double maxLon = 0.0;
+            int numRows = 0, numCols = 0;
+            double NODATA = 0;
+            bool isIsg2 = false;
+            string datum = "";
+            double lat1 = 0, lat2 = 0;
+
+            while (!sr.EndOfStream)
+            {
+                string header = sr.ReadLine();
+                if (header.StartsWith("ISG format") && header.EndsWith("2.0"))
+                {
+                    isIsg2 = true;
+                    break;
+                }
+                else if (header.StartsWith("end_of_head"))
+                {
+                    break;
+                }
+            }
+
+            sr.DiscardBufferedData();
+            sr.BaseStream.Seek(0, SeekOrigin.Begin);
+
+            if (isIsg2)
+            {
+                sr.Close();
+                return ReadHeader2(fileName, ref gmf);
+            }
+
+
+            bool bEndHeads = false;
+            while (!sr.EndOfStream && !bEndHeads)
+            {
+                string field = sr.ReadLine();
+                //lat min = 29.37500000000;
+                string[] fields = field.Replace("=", ":").Split(':');
+                switch (fields[0].Trim())
+                {
+                case "lat min":
+                    minLat = Convert.ToDouble(fields[1]);
+                    break;
+                case "lat max":
+                    maxLat = Convert.ToDouble(fields[1]);
+                    break;
+                case "lon min":
+                    minLon = Convert.ToDouble(fields[1]);
+                    break;
+                case "lon max":
+                    maxLon = Convert.ToDouble(fields[1]);
+                    break;
+                case "delta lat":
+                    lat1 = Convert.ToDouble(fields[1]);
+                    break;
+                case "delta lon":
+                    lat2 = Convert.ToDouble(fields[1]);
+                    break;
+                case "nrows":
+                    numRows = Convert.ToInt16(fields[1]);
+                    break;
+                case "ncols":
+                    numCols = Convert.ToInt16(fields[1]);
+                    break;
+                case "reference":
+                    datum = fields[1].Trim();
+                    break;
+                case "nodata":
+                    NODATA = Convert.ToDouble(fields[1]);
+                    break;
+                case "end_of_head":
+                    bEndHeads = true;
+                    break;
+                }
+            }
+            sr.Close();
+            Point2d min = new Point2d(minLat, minLon);
+            Point2d max = new Point2d(maxLat, maxLon);
+            gmf.GeoidModelType = ModelType.KIsg;
+            gmf.DeltaLon = lat2;
+            gmf.DeltaLat = lat1;
+            gmf.NumberLat = numRows;
+            gmf.NumberLong = numCols;
+            gmf.MinPoint = min.ToArray();
+            gmf.MaxPoint = max.ToArray();
+            gmf.DisplayName = modelName;
+            gmf.Datum = datum;
+            gmf.NoData = NODATA;
+
+            gmf.DeltaLatI = GeoidModelLibrary.DecimalToArcSecond(lat1);
+            gmf.DeltaLonI = GeoidModelLibrary.DecimalToArcSecond(lat2);
+            gmf.North = GeoidModelLibrary.DecimalToArcSecond(maxLat);
+            gmf.South = GeoidModelLibrary.DecimalToArcSecond(minLat);
+            gmf.East = GeoidModelLibrary.DecimalToArcSecond(maxLon);
+            gmf.West = GeoidModelLibrary.DecimalToArcSecond(minLon);
+
+            return true;
+        }
+        internal static bool ReadHeader2(string fileName, ref GeoidModelFile gmf)
+        {
+            FileInfo fileInfo = new FileInfo(fileName);
+            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+
+            string modelName = "";
+            double minLat = 0.0;
+            double maxLat = 0.0;
+            double minLon = 0.0;
+            double maxLon = 0.0;
+            bool useDMS = false;
+            int numRows = 0, numCols = 0;
+            double NODATA = 0.0;
+            string datum = "";
+            double deltalat = 0.0;
+            double deltalon = 0.0;
+
+            bool bEndHeads = false;
+            while (!sr.EndOfStream && !bEndHeads)
+            {
+                string field = sr.ReadLine();
+                //lat min = 29.37500000000;
+                string[] fields = field.Replace("=", ":").Split(':');
+                switch (fields[0].TrimEnd())
+                {
+                case "model name":
+                    modelName = fields[1];
+                    break;
+                case "coord units":
+                    useDMS = (fields[1].Trim() == "dms" ? true : false);
+                    break;
+                case "lat min":
+                    minLat = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    break;
+                case "lat max":
+                    maxLat = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    break;
+                case "lon min":
+                    minLon = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    break;
+                case "lon max":
+                    maxLon = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    break;
+                case "delta lat":
+                    deltalat = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    gmf.DeltaLatI = GeoidModelLibrary.DecimalToArcSecond(deltalat);
+                    break;
+                case "delta lon":                   
+                    deltalon = GeoidModelLibrary.StringToDegree(fields[1], useDMS);
+                    gmf.DeltaLonI = GeoidModelLibrary.DecimalToArcSecond(deltalon);
+                    break;
+                case "nrows":
+                    numRows = Convert.ToInt16(fields[1]);
+                    break;
+                case "ncols":
+                    numCols = Convert.ToInt16(fields[1]);
+                    break;
+                case "ref ellipsoid":
+                    datum = fields[1].Trim();
+                    break;
+                case "nodata":
+                    NODATA = Convert.ToDouble(fields[1]);
+                    break;
+                case "end_of_head":
+                    bEndHeads = true;
+                    break;
+                }
+            }
+            sr.Close();
+            Point2d min = new Point2d(minLat, minLon);
+            Point2d max = new Point2d(maxLat, maxLon);
+            gmf.GeoidModelType = ModelType.KIsg2;
+            gmf.North = GeoidModelLibrary.DecimalToArcSecond(maxLat);
+            gmf.South = GeoidModelLibrary.DecimalToArcSecond(minLat);
+            gmf.East = GeoidModelLibrary.DecimalToArcSecond(maxLon);
+            gmf.West = GeoidModelLibrary.DecimalToArcSecond(minLon);
+            gmf.DeltaLon = deltalon;
+            gmf.DeltaLat = deltalat;
+            gmf.NumberLat = numRows;
+            gmf.NumberLong = numCols;
+            gmf.MinPoint = min.ToArray();
+            gmf.MaxPoint = max.ToArray();
+            gmf.DisplayName = modelName;
+            gmf.Datum = datum;
+            gmf.NoData = NODATA;
+
+            return true;
+        }
+        internal static List<Point3d> CreateGrid(string fileName, Point2d minPoint, Point2d maxPoint, GeoidModelFile gmf)
+        {
+            List<Point3d> result = new List<Point3d>();
+
+            FileInfo fileInfo = new FileInfo(fileName);
+            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+
+            bool bEndHeads = false;
+            bEndHeads = false;
+            while (!sr.EndOfStream && !bEndHeads)
+            {
+                string field = sr.ReadLine();
+                if (field.StartsWith("end_of_head"))
+                {
+                    bEndHeads = true;
+                    break;
+                }
+            }
+
+            int urXAS = GeoidModelLibrary.DecimalToArcSecond(maxPoint.Y);
+            int urYAS = GeoidModelLibrary.DecimalToArcSecond(maxPoint.X);
+            int llXAS = GeoidModelLibrary.DecimalToArcSecond(minPoint.Y);
+            int llYAS = GeoidModelLibrary.DecimalToArcSecond(minPoint.X);
+
+            int skipLat = Math.Max((gmf.North - urXAS) / gmf.DeltaLatI - 1, 0);
+            int skipLon = Math.Max(Math.Abs(llYAS - gmf.West) / gmf.DeltaLonI - 1, 0);
+
+            string field1 = sr.ReadLine();
+            for (int i = 0; i < skipLat; i++)
+            {
+                field1 = sr.ReadLine();
+            }
+
+            int countx = (urYAS - llYAS) / gmf.DeltaLonI + 4;
+            int county = (urXAS - llXAS) / gmf.DeltaLatI + 4 ;
+            county = county < 2 ? 2 : county;
+            countx = countx < 2 ? 2 : countx;
+            county = Math.Min(county, gmf.NumberLat - skipLat );
+            countx = Math.Min(countx, gmf.NumberLong - skipLon );
+            for (int j = 0; j < county; j++)
+            {
+                if (field1 == null)
+                {
+                    break;
+                }
+                field1 = field1.Trim();
+                field1 = System.Text.RegularExpressions.Regex.Replace(field1, @"\s+", " ");
+                string[] subFields = field1.Split(' ');
+                int latAs = gmf.North - (skipLat + j) * gmf.DeltaLatI;
+                for (int ii = 0; ii < countx; ii++)
+                {
+                    if (subFields.Length > skipLon + ii)
+                    {
+                        try
+                        {
+                            int lonAs = gmf.West + (skipLon + ii) * gmf.DeltaLonI;
+                            double Z = Convert.ToDouble(subFields[skipLon + ii]);
+
+                            Point3d p3 = new Point3d(lonAs / 3600.0, latAs / 3600.0, Z);
+                            result.Add(p3);
+                        }
+                        catch (Exception ex)
+                        {
+                            Utils.WriteLine(ex.Message);
+                        }
+
+                    }
+                }
+                field1 = sr.ReadLine();
+            }
+            sr.Close();
+
+            return result;
+        }
+        internal static List<Point3d> CreateGridx2(string fileName, Point2d minPoint, Point2d maxPoint, GeoidModelFile gmf)
+        {
+            List<Point3d> result = new List<Point3d>();
+
+            FileInfo fileInfo = new FileInfo(fileName);
+            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+
+            double urYAS = 0, urXAS = 0, deltaLat = 0, deltaLon = 0;
+
+            while (!sr.EndOfStream)
+            {
+                string field = sr.ReadLine();
+                if (field.StartsWith("end_of_head"))
+                {
+                    break;
+                }
+            }
+
+            double skipLat = Math.Floor((urXAS - maxPoint.Y ) / deltaLat);
+            double skipLon = Math.Abs(minPoint.X - urYAS) / deltaLon;
+
+            double skipLons = Math.Floor(skipLon);
+
+            string field1 = sr.ReadLine();
+            for (int i = 0; i < skipLat; i++)
+            {
+                field1 = sr.ReadLine();
+            }
+
+            double countx = Math.Ceiling((maxPoint.X - (urYAS + skipLons * deltaLon)) / deltaLon) + 1;
+            double county = Math.Ceiling((urXAS - skipLat * deltaLat - minPoint.Y) / deltaLat) + 1;
+            county = county < 2 ? 2 : county;
+            countx = countx < 2 ? 2 : countx;
+
+            for (int j = 0; j < county; j++)
+            {
+                field1 = field1.Trim();
+                field1 = System.Text.RegularExpressions.Regex.Replace(field1, @"\s+", " ");
+                string[] subFields = field1.Split(' ');
+                double latAs = urXAS - (skipLat + j) * deltaLat;
+                for (int ii = 0; ii < countx; ii++)
+                {
+                    try
+                    {
+                        double lonAs = urYAS + (skipLons + ii) * deltaLon;
+                        double Z = Convert.ToDouble(subFields[(int)skipLons + ii]);
+
+                        Point3d p3 = new Point3d(lonAs, latAs, Z);
+                        result.Add(p3);
+                    }
+                    catch (Exception ex)
+                    {
+                        Utils.WriteLine(ex.Message);
+                    }
+                }
+                field1 = sr.ReadLine();
+            }
+            sr.Close();
+
+            return result;
+        }
+    }
+}
