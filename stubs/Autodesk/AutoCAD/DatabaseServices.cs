@@ -259,8 +259,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public class ResultBuffer : IDisposable
     {
-        public ResultBuffer(params TypedValue[] values) { Values = values; }
-        internal TypedValue[] Values { get; }
+        private readonly TypedValue[] values;
+        public ResultBuffer(params TypedValue[] values) { this.values = values; }
+        public TypedValue[] AsArray() => values;
         public void Dispose() { }
     }
 
