@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Autodesk.AutoCAD.Geometry;
 
@@ -54,35 +55,38 @@ namespace IxteNor
                 string[] fields = field.Replace("=", ":").Split(':');
                 switch (fields[0].Trim())
                 {
+                case "model name":
+                    modelName = fields[1].Trim();
+                    break;
                 case "lat min":
-                    minLat = Convert.ToDouble(fields[1]);
+                    minLat = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "lat max":
-                    maxLat = Convert.ToDouble(fields[1]);
+                    maxLat = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "lon min":
-                    minLon = Convert.ToDouble(fields[1]);
+                    minLon = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "lon max":
-                    maxLon = Convert.ToDouble(fields[1]);
+                    maxLon = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "delta lat":
-                    lat1 = Convert.ToDouble(fields[1]);
+                    lat1 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "delta lon":
-                    lat2 = Convert.ToDouble(fields[1]);
+                    lat2 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "nrows":
-                    numRows = Convert.ToInt16(fields[1]);
+                    numRows = Convert.ToInt32(fields[1]);
                     break;
                 case "ncols":
-                    numCols = Convert.ToInt16(fields[1]);
+                    numCols = Convert.ToInt32(fields[1]);
                     break;
                 case "reference":
                     datum = fields[1].Trim();
                     break;
                 case "nodata":
-                    NODATA = Convert.ToDouble(fields[1]);
+                    NODATA = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "end_of_head":
                     bEndHeads = true;
@@ -164,16 +168,16 @@ namespace IxteNor
                     gmf.DeltaLonI = GeoidModelLibrary.DecimalToArcSecond(deltalon);
                     break;
                 case "nrows":
-                    numRows = Convert.ToInt16(fields[1]);
+                    numRows = Convert.ToInt32(fields[1]);
                     break;
                 case "ncols":
-                    numCols = Convert.ToInt16(fields[1]);
+                    numCols = Convert.ToInt32(fields[1]);
                     break;
                 case "ref ellipsoid":
                     datum = fields[1].Trim();
                     break;
                 case "nodata":
-                    NODATA = Convert.ToDouble(fields[1]);
+                    NODATA = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "end_of_head":
                     bEndHeads = true;
@@ -256,7 +260,7 @@ namespace IxteNor
                         try
                         {
                             int lonAs = gmf.West + (skipLon + ii) * gmf.DeltaLonI;
-                            double Z = Convert.ToDouble(subFields[skipLon + ii]);
+                            double Z = Convert.ToDouble(subFields[skipLon + ii], CultureInfo.InvariantCulture);
 
                             Point3d p3 = new Point3d(lonAs / 3600.0, latAs / 3600.0, Z);
                             result.Add(p3);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Infrastructure.SpatialReferenceMgd;
@@ -45,11 +46,11 @@ namespace IxteNor
 
             //To Calculate Position in OSGM File
             double skipLatN = Math.Floor(ll.X / 1000.0);
-            double skipLonN = (Math.Floor(ll.Y / 1000.0) + 1) * 701;
+            double skipLonN = Math.Floor(ll.Y / 1000.0) * 701;
             skipLonN += skipLatN;
 
-            double countX = Math.Floor((ur.X - ll.X) / 1000.0);
-            double countY = Math.Floor((ur.Y - ll.Y) / 1000.0) + 1;
+            double countX = Math.Floor((ur.X - ll.X) / 1000.0) + 3;
+            double countY = Math.Floor((ur.Y - ll.Y) / 1000.0) + 3;
             if (countY < 2.0)
             {
                 countY = 2.0;
@@ -63,7 +64,7 @@ namespace IxteNor
             using (StreamReader sr = new StreamReader(fileInfo.OpenRead()))
             {
                 sr.ReadLine();
-                for (int i = 0; i <= skipLonN; i++)
+                for (int i = 0; i < skipLonN; i++)
                 {
                     sr.ReadLine();
                 }
@@ -75,10 +76,10 @@ namespace IxteNor
                         Utils.WriteLine(field1);
                         string[] fields = field1.Split(',');
                         //Easting,Northing, pos ; 0(EPSG:27700), 1(Cartetian : Easting, metre), 2 (Cartetian: Northing, metre), 3 (Ellipsoidal&GEOID), 4, (Ellipsoidal&GEOID), 5 (height ,metre)
-                        x1 = Convert.ToDouble(fields[1]);
-                        y1 = Convert.ToDouble(fields[2]);
+                        x1 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
+                        y1 = Convert.ToDouble(fields[2], CultureInfo.InvariantCulture);
                         reTransform.Transform(ref x1, ref y1);
-                        Point3d p3 = new Point3d(Convert.ToDouble(fields[2]), Convert.ToDouble(fields[1]), Convert.ToDouble(fields[5]));
+                        Point3d p3 = new Point3d(Convert.ToDouble(fields[2], CultureInfo.InvariantCulture), Convert.ToDouble(fields[1], CultureInfo.InvariantCulture), Convert.ToDouble(fields[5], CultureInfo.InvariantCulture));
                         pointsInput.Add(p3);
                     }
                     for (int kk = 0; kk < 701d - countX; kk++)

@@ -1,0 +1,6 @@
+namespace IxteNor.Resources
+{
+    public static class Resource
+    {
+    }
+}

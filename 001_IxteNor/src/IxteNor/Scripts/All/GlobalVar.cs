@@ -1,0 +1,6 @@
+namespace IxteNor
+{
+    public static class GlobalVar
+    {
+    }
+}
