@@ -1038,7 +1038,7 @@ namespace BelretecCoordinateTransformation
         return result;
       }
 
-      foreach (Type type in Assembly.GetCallingAssembly().GetTypes())
+      foreach (Type type in System.Reflection.Assembly.GetCallingAssembly().GetTypes())
       {
         foreach (MethodInfo method in type.GetMethods())
         {

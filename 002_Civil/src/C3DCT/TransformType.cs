@@ -61,4 +61,9 @@ public enum TransformType
     /// Nothing will be changed due to the transformation.
     /// </summary>
     None            = 0x200,
+
+    /// <summary>
+    /// The entity type has no transformation yet.
+    /// </summary>
+    NotImplemented  = 0x400,
 }

@@ -678,7 +678,7 @@ namespace BelretecCoordinateTransformation.Civil
             }
         }
 
-        public static void AdjustProfileEntitiesParam(Alignment alignment, Dictionary<string, ProfileEntityInfos> profileInfoDict, Dictionary<string, ProfileEntityAdjustParameters> ProfileAdjustParameters)
+        public static void AdjustProfileEntitiesParam(this Alignment alignment, Dictionary<string, ProfileEntityInfos> profileInfoDict, Dictionary<string, ProfileEntityAdjustParameters> ProfileAdjustParameters)
         {
             if (profileInfoDict == null || profileInfoDict.Count == 0) return;
 
@@ -739,7 +739,7 @@ namespace BelretecCoordinateTransformation.Civil
             if (profile == null) return;
 
             var profileEnt = profile.Entities[index];
-            if (profileEnt.Constraint1 != ProfileConstraintType.None && profileEnt.Constraint1 != ProfileConstraintType.FixedLength && profileEnt.Constraint1 != ProfileConstraintType.FixedParameter)
+            if (profileEnt.Constraint1 != ProfileEntityConstraintType.None && profileEnt.Constraint1 != ProfileEntityConstraintType.FixedLength && profileEnt.Constraint1 != ProfileEntityConstraintType.FixedParameter)
                 return;
 
             //can't use index to position profile entity.  sometimes the profile entity index get reordered after the adjust.
@@ -921,7 +921,7 @@ namespace BelretecCoordinateTransformation.Civil
             return profileEntityInfos;
         }
 
-        public static Dictionary<string, ProfileEntityInfos> GetProfileEntityInfos(Alignment alignment)
+        public static Dictionary<string, ProfileEntityInfos> GetProfileEntityInfos(this Alignment alignment)
         {
             var profileInfoDict = new Dictionary<string, ProfileEntityInfos>();
             foreach (object profileId in alignment.GetProfileIds())
@@ -936,7 +936,7 @@ namespace BelretecCoordinateTransformation.Civil
             return profileInfoDict;
         }
 
-        public static Dictionary<string, UT.DBEntityInfo> GetProfileViewInfos(Alignment alignment, Transaction tr)
+        public static Dictionary<string, UT.DBEntityInfo> GetProfileViewInfos(this Alignment alignment, Transaction tr)
         {
             var entDict = new Dictionary<string, UT.DBEntityInfo>();
             foreach (object profileViewId in alignment.GetProfileViewIds())

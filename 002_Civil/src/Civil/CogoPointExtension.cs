@@ -56,7 +56,7 @@ namespace BelretecCoordinateTransformation.Civil
                         if (pt2 != null)
                         {
                             pt2.StyleId = pt.StyleId;
-                            try { pt2.SwapIdWith(ptId2, true, true); }
+                            try { pt2.SwapIdWith(ptId, true, true); }
                             catch (Exception ex) { Utils.WriteLine(ex.Message); }
 
                             //Erase original point

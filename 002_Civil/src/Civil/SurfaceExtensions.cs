@@ -143,7 +143,7 @@ namespace BelretecCoordinateTransformation.Civil
             return TransformType.Move | TransformType.Rotate | TransformType.Scale;
         }
 
-        public static void ReadTinSurface(TinSurface tin, TinSurfaceInfo tinSurfaceInfo)
+        public static void ReadTinSurface(this TinSurface tin, TinSurfaceInfo tinSurfaceInfo)
         {
             tinSurfaceInfo.name = tin.Name;
             tinSurfaceInfo.edgeSwapList = [];

@@ -260,6 +260,11 @@ public class ProfileEntityAdjustParameters : List<ProfileEntityAdjustParameter>
 
 public static class ExtenstionClass
 {
+    public static double ToRadian(this double deg)
+    {
+        return deg * Math.PI / 180.0;
+    }
+
     public static bool EqualsEx(this double value, double toValue)
     {
         return Math.Abs(value - toValue) < IxteNor.ExtenstionClass.TOLORENCE;

@@ -80,7 +80,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 var extents = new Extents3d();
                 foreach (var p in Points) extents.AddPoint(p);
-                return extents;
+                return extents.IsEmpty ? throw new Runtime.Exception("eInvalidExtents") : extents;
             }
         }
 
@@ -147,10 +147,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get
             {
                 var extents = new Extents3d();
-                foreach (var id in modelSpace)
+                foreach (var entity in modelSpace.Select(id => (Entity)Get(id)).Where(e => e.Points.Any()))
                 {
-                    var box = ((Entity)Get(id)).GeometricExtents;
-                    if (box.IsEmpty) continue;
+                    var box = entity.GeometricExtents;
                     extents.AddPoint(box.MinPoint);
                     extents.AddPoint(box.MaxPoint);
                 }

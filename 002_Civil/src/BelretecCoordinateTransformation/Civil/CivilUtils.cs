@@ -423,14 +423,14 @@ namespace BelretecCoordinateTransformation.Civil
 
                 ACG.Matrix3d rotation = ACG.Matrix3d.Rotation(
                     transformedVector.AngleOnPlane(planeZ) - vectorToTransform.AngleOnPlane(planeZ),
-                    ACG.Vector3d.ZAxis, origPt0);
+                    ACG.Vector3d.ZAxis, finalPt0);
 
                 double scale = 1.0;
                 if (!vectorToTransform.Length.EqualsEx(0))
                 {
                     scale = transformedVector.Length / vectorToTransform.Length;
                 }
-                var scaling = ACG.Matrix3d.Scaling(scale, origPt0);
+                var scaling = ACG.Matrix3d.Scaling(scale, finalPt0);
 
                 return scaling * (rotation * translation);
             }

@@ -42,9 +42,9 @@ namespace BelretecCoordinateTransformation.Civil
         public override void Write(Utf8JsonWriter writer, Point3d value, JsonSerializerOptions options)
         {
             writer.WriteStartObject();
-            writer.WriteNumber("X", Math.Round(value.X, ExtenstionClass.DOUBLE_ROUND));
-            writer.WriteNumber("Y", Math.Round(value.Y, ExtenstionClass.DOUBLE_ROUND));
-            writer.WriteNumber("Z", Math.Round(value.Z, ExtenstionClass.DOUBLE_ROUND));
+            writer.WriteNumber("X", Math.Round(value.X, IxteNor.ExtenstionClass.DOUBLE_ROUND));
+            writer.WriteNumber("Y", Math.Round(value.Y, IxteNor.ExtenstionClass.DOUBLE_ROUND));
+            writer.WriteNumber("Z", Math.Round(value.Z, IxteNor.ExtenstionClass.DOUBLE_ROUND));
             writer.WriteEndObject();
         }
     }

@@ -10,7 +10,7 @@ namespace BelretecCoordinateTransformation.AutoCAD;
 /// </summary>
 public static class RigidBodyExtensions
 {
-    public static void RigidBody(Entity ent)
+    public static void RigidBody(this Entity ent)
     {
         try
         {
