@@ -81,7 +81,7 @@ namespace BelretecCoordinateTransformation
                 var model = item.Value;
 
                 //filter out non-file-existing model files.
-                if (model.GeoidModelType == IxteNor.ModelType.NotElevationAdjusted
+                if (model.GeoidModelType == IxteNor.ModelType.KEllipsoid
                     ||
                     System.IO.File.Exists(model.FileName))
                 {

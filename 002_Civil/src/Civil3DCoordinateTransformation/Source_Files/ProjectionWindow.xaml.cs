@@ -304,16 +304,6 @@ namespace BelretecCoordinateTransformation
             return;
         }
 
-        private void Usf2If_Checked(object sender, RoutedEventArgs e)
-        {
-            OkButton.IsEnabled = true;
-        }
-
-        private void If2UsF_Checked(object sender, RoutedEventArgs e)
-        {
-            OkButton.IsEnabled = true;
-        }
-
         public bool IsMontana()
         {
             if (!_categorizeDictionary.ContainsKey(_sourceCs))

@@ -1,0 +1,6 @@
+namespace BelretecCoordinateTransformation
+{
+    public static class Consts
+    {
+    }
+}

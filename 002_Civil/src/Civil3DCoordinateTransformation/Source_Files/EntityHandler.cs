@@ -1,0 +1,14 @@
+namespace BelretecCoordinateTransformation.EntityHandler
+{
+    public static class CogoPointHandler
+    {
+    }
+
+    public static class ProfileHandler
+    {
+    }
+
+    public static class AlignmentHandler
+    {
+    }
+}
