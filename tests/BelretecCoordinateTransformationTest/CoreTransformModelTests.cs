@@ -61,6 +61,37 @@ public class CoreTransformModelTests
         ct.TransformModel(TransformFlag.VerticalUnits);
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TransformModel_Xrefs(bool bindExplode)
+    {
+        var reference = new BlockReference { Position = new Point3d(1000, 2000, 0) };
+        var ct = NewDrawing(TransformFlag.VerticalUnits, reference);
+        var xref = new BlockTableRecord { Name = "Survey", IsFromExternalReference = true };
+        ((BlockTable)reference.Database.BlockTableId.GetObject(OpenMode.ForWrite)).Add(xref);
+        xref.AppendEntity(new Line { StartPoint = new Point3d(0, 0, 100), EndPoint = new Point3d(10, 0, 100) });
+        reference.BlockTableRecord = xref.ObjectId;
+        CoordinateTransformation.Settings.Transform_BindExplodeXrefs = bindExplode;
+        CoordinateTransformation.VerticalScale = 2;
+
+        ct.TransformModel(TransformFlag.VerticalUnits);
+
+        var modelSpace = (BlockTableRecord)reference.Database.CurrentSpaceId.GetObject(OpenMode.ForRead);
+        var lines = modelSpace.Select(id => id.GetObject(OpenMode.ForRead)).OfType<Line>().ToList();
+        if (bindExplode)
+        {
+            Assert.True(reference.IsErased);
+            Assert.Equal(new Point3d(1000, 2000, 200), Assert.Single(lines).StartPoint);
+            Assert.Equal("", CoordinateTransformation.SkippedXrefs);
+        }
+        else
+        {
+            Assert.Empty(lines);
+            Assert.Contains("Survey", CoordinateTransformation.SkippedXrefs);
+        }
+    }
+
     [Fact]
     public void TransformModel_VerticalUnits()
     {

@@ -14,6 +14,30 @@ namespace BelretecCoordinateTransformation
       Autodesk.AutoCAD.DatabaseServices.Database db = doc.Database;
       using (doc.LockDocument())
       {
+        //Xrefs: bound and exploded, so that their entities are transformed with the drawing, or else skipped
+        using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())
+        {
+          foreach (ObjectId btrId in tr.GetObject(db.BlockTableId, OpenMode.ForRead) as BlockTable)
+          {
+            if (tr.GetObject(btrId, OpenMode.ForRead) is not BlockTableRecord xref || !xref.IsFromExternalReference)
+              continue;
+            if (!CTSettings.Transform_BindXrefs)
+            {
+              SkippedXrefs += $"<tr><td>{xref.Name}</td></tr>";
+              continue;
+            }
+            ObjectIdCollection referenceIds = xref.GetBlockReferenceIds(true, false);
+            db.BindXrefs(new ObjectIdCollection { btrId }, true);
+            foreach (ObjectId referenceId in referenceIds)
+            {
+              BlockReference reference = tr.GetObject(referenceId, OpenMode.ForWrite) as BlockReference;
+              reference.ExplodeToOwnerSpace();
+              reference.Erase();
+            }
+          }
+          tr.Commit();
+        }
+
         TransformEnts(db);
 
         using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = db.TransactionManager.StartTransaction())

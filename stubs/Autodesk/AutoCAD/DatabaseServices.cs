@@ -51,6 +51,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         // Objects owned by this one that the database stores alongside it (e.g. polyline vertices).
         internal virtual IEnumerable<DBObject> SubObjects => [];
 
+        internal DBObject Clone() => (DBObject)MemberwiseClone();
+
         public void UpgradeOpen() { }
         public void Erase() => IsErased = true;
 
@@ -172,19 +174,40 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal DBObject Get(ObjectId id) => objects[id];
 
+        // Binding makes the xrefs ordinary blocks of this drawing.
+        public void BindXrefs(ObjectIdCollection xrefIds, bool insertBind)
+        {
+            foreach (ObjectId id in xrefIds) ((BlockTableRecord)Get(id)).IsFromExternalReference = false;
+        }
+
         internal void Set(ObjectId id, DBObject o) => objects[id] = o;
     }
 
-    public class BlockTable : DBObject
+    public class BlockTable : DBObject, IEnumerable<ObjectId>
     {
         internal Dictionary<string, ObjectId> Records { get; } = new(StringComparer.OrdinalIgnoreCase);
         public ObjectId this[string name] => Records[name];
+
+        public ObjectId Add(BlockTableRecord record) => Records[record.Name] = Database.Add(record);
+
+        public IEnumerator<ObjectId> GetEnumerator() => Records.Values.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class BlockTableRecord : DBObject, IEnumerable<ObjectId>
     {
         public const string ModelSpace = "*Model_Space";
         private readonly List<ObjectId> entities = [];
+
+        public string Name { get; set; }
+        public bool IsFromExternalReference { get; set; }
+
+        public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
+        {
+            var ids = new ObjectIdCollection();
+            foreach (var reference in Database.Objects.OfType<BlockReference>().Where(r => !r.IsErased && r.BlockTableRecord == ObjectId)) ids.Add(reference.ObjectId);
+            return ids;
+        }
 
         public ObjectId AppendEntity(Entity entity)
         {

@@ -10,7 +10,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class Ellipse : Curve { }
     public class Spline : Curve { }
     public class Polyline : Curve { }
-    public class BlockReference : Entity { }
+    public class BlockReference : Entity
+    {
+        public ObjectId BlockTableRecord { get; set; }
+        public Point3d Position { get; set; }
+
+        // Copies the block's entities, moved to the reference's position, into model space.
+        public void ExplodeToOwnerSpace()
+        {
+            var modelSpace = (DatabaseServices.BlockTableRecord)Database.Get(Database.CurrentSpaceId);
+            foreach (var id in (DatabaseServices.BlockTableRecord)Database.Get(BlockTableRecord))
+            {
+                var copy = (Entity)Database.Get(id).Clone();
+                copy.TransformBy(Matrix3d.Displacement(Point3d.Origin.GetVectorTo(Position)));
+                modelSpace.AppendEntity(copy);
+            }
+        }
+    }
     public class ProxyEntity : Entity { }
     public class PointCloud : Entity { }
     public class PointCloudEx : Entity { }
