@@ -93,20 +93,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Xline : Curve
-    {
-        private Vector3d unitDir;
-        public Point3d BasePoint { get; set; }
-        public Point3d SecondPoint => BasePoint + unitDir;
-        public Vector3d UnitDir { set => unitDir = value.Unit(); }
-
-        public override void TransformBy(Matrix3d m)
-        {
-            var second = SecondPoint.TransformBy(m);
-            BasePoint = BasePoint.TransformBy(m);
-            UnitDir = BasePoint.GetVectorTo(second);
-        }
-    }
+    // The same members as Ray; the project's Ray and Xline handlers do the same.
+    public class Xline : Ray { }
 
     public class MLeader : Entity
     {
