@@ -1,11 +1,14 @@
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Civil.DatabaseServices;
+using Autodesk.Infrastructure.SpatialReferenceMgd;
 using BelretecCoordinateTransformation;
 using BelretecCoordinateTransformation.Civil;
+using IxteNor;
 using Xunit;
 using Entity = Autodesk.AutoCAD.DatabaseServices.Entity;
 
@@ -15,6 +18,8 @@ namespace BelretecCoordinateTransformationTest;
 public class CoreTransformModelTests
 {
     const string Cs = "CA83-VIF"; // US survey foot
+    const string Osgb = "OSGB1936.NationalGrid";
+    readonly Line lineOsgb = new() { StartPoint = new Point3d(530000, 180000, 100), EndPoint = new Point3d(531000, 180500, 120) };
     readonly Line line = new() { StartPoint = new Point3d(1000, 2000, 100), EndPoint = new Point3d(1010, 2020, 200) };
     readonly Circle circle = new() { Center = new Point3d(1005, 2005, 50) };
     readonly CogoPoint cogoPoint = new() { Location = new Point3d(1001, 2001, 30), PointNumber = 1 };
@@ -23,11 +28,11 @@ public class CoreTransformModelTests
     readonly TinSurface tin = new() { Name = "EG" };
 
     // A drawing with a locked layer and the entities in model space, and the state TransformDrawing sets before MakeTransformation.
-    static CoordinateTransformation NewDrawing(TransformFlag flag, params Entity[] entities)
+    static CoordinateTransformation NewDrawing(TransformFlag flag, string cs, params Entity[] entities)
     {
         var db = new Database();
         Application.DocumentManager.Open(db);
-        Application.SetSystemVariable("CGEOCS", Cs);
+        Application.SetSystemVariable("CGEOCS", cs);
         using (var tr = db.TransactionManager.StartTransaction())
         {
             ((LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForWrite)).Add(new LayerTableRecord { Name = "Locked", IsLocked = true });
@@ -41,16 +46,39 @@ public class CoreTransformModelTests
         CoordinateTransformation.Settings.Transform_UnlockLayers = false;
         var ct = new CoordinateTransformation();
         typeof(CoordinateTransformation).GetMethod("ResetGlobalVariables", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        CoordinateTransformation.SourceCs = CoordinateTransformation.TargetCs = Cs;
+        CoordinateTransformation.SourceCs = CoordinateTransformation.TargetCs = cs;
         return ct;
     }
+
+    // What a successful SetTransform sets (it names WPF types and cannot run here), with the target and the models TransformDrawing sets.
+    static void LoadTransform(string targetCs, GeoidModelFile sourceEm = null, GeoidModelFile targetEm = null)
+    {
+        string sourceCs = CoordinateTransformation.SourceCs;
+        CoordinateTransformation.TargetCs = targetCs;
+        (CoordinateTransformation.SourceElevationModel, CoordinateTransformation.TargetElevationModel) = (sourceEm, targetEm);
+        var transform = CoordinateTransformation.Transform = CoordinateReferenceSystemTransformation.Load(sourceCs, targetCs);
+        var tool = new GeoidElevationTool();
+        void Set(string field, object value) => typeof(PointExtensions).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        Set("_transformToTarget", transform);
+        Set("_transformToLatLong", Utils.CSLoad(sourceCs, tool.GetDatumCS(transform.GetSource())));
+        Set("_transformToLatLongTarget", Utils.CSLoad(targetCs, tool.GetDatumCS(transform.GetTarget())));
+        if (sourceEm != null && targetEm != null)
+        {
+            int interpolation = CoordinateTransformation.Settings.Transform_VerticalInterpolation;
+            tool.SetupTransformation(sourceEm, targetEm, TransformationUtilities.FindExtents(), transform.GetSource().UnitCode, interpolation, interpolation);
+        }
+        Set("_geoidElevationTool", tool);
+    }
+
+    static void AssertNear(Point3d expected, Point3d actual, double tolerance) =>
+        Assert.True(expected.GetVectorTo(actual).Length < tolerance, $"expected {expected.X}, {expected.Y}, {expected.Z}; was {actual.X}, {actual.Y}, {actual.Z}");
 
     // A vertical-units run (US foot to international foot) through TransformModel, with what MakeTransformation
     // stores before it (TransformDrawing and MakeTransformation name WPF types and cannot run here).
     void Run()
     {
         tin.AddVertices([new Point3d(1000, 2000, 10), new Point3d(1100, 2000, 20), new Point3d(1100, 2100, 30), new Point3d(1000, 2100, 40)]);
-        var ct = NewDrawing(TransformFlag.VerticalUnits, line, circle, cogoPoint, label, lockedPoint, tin);
+        var ct = NewDrawing(TransformFlag.VerticalUnits, Cs, line, circle, cogoPoint, label, lockedPoint, tin);
         CoordinateTransformation.VerticalScale = CivilUtils.GetFootScale(true);
         CoordinateTransformation.StoreTinSurfaceInfos(Application.DocumentManager.MdiActiveDocument, CoordinateTransformation.TinSurfaceInfos);
         CoordinateTransformation.PointLocations.Add(1, new PointLocation { Name = "1", OrgLocation = cogoPoint.Location });
@@ -67,7 +95,7 @@ public class CoreTransformModelTests
     public void TransformModel_Xrefs(bool bindExplode)
     {
         var reference = new BlockReference { Position = new Point3d(1000, 2000, 0) };
-        var ct = NewDrawing(TransformFlag.VerticalUnits, reference);
+        var ct = NewDrawing(TransformFlag.VerticalUnits, Cs, reference);
         var xref = new BlockTableRecord { Name = "Survey", IsFromExternalReference = true };
         ((BlockTable)reference.Database.BlockTableId.GetObject(OpenMode.ForWrite)).Add(xref);
         xref.AppendEntity(new Line { StartPoint = new Point3d(0, 0, 100), EndPoint = new Point3d(10, 0, 100) });
@@ -130,19 +158,50 @@ public class CoreTransformModelTests
     }
 
     [Fact]
-    public void TransformModel_Projection_NewPVILocations()
+    public void TransformModel_Projection()
     {
+        var cogoPointOsgb = new CogoPoint { Location = new Point3d(530100, 180100, 101), PointNumber = 1 };
         var alignment = new Alignment { Name = "A" };
-        alignment.Entities.Add(new AlignmentLine { PassThroughPoint1 = new Point2d(1000, 2000), PassThroughPoint2 = new Point2d(1100, 2000) });
-        var ct = NewDrawing(TransformFlag.Projection, alignment);
+        alignment.Entities.Add(new AlignmentLine { PassThroughPoint1 = new Point2d(530000, 180000), PassThroughPoint2 = new Point2d(530100, 180000) });
+        var ct = NewDrawing(TransformFlag.Projection, Osgb, lineOsgb, cogoPointOsgb, alignment);
         var profile = new Profile { Name = "P", AlignmentId = alignment.ObjectId };
         profile.PVIs.AddRange([new ProfilePVI { RawStation = 0, Elevation = 10 }, new ProfilePVI { RawStation = 50, Elevation = 20 }]);
         ((BlockTableRecord)alignment.Database.CurrentSpaceId.GetObject(OpenMode.ForWrite)).AppendEntity(profile);
+        CoordinateTransformation.PointLocations.Add(1, new PointLocation { OrgLocation = cogoPointOsgb.Location });
         CoordinateTransformation.ProfileLocations.Add("A P", new AlignmentLocation { PiList = [new PointLocation(), new PointLocation()] });
+        CoordinateTransformation.AlignmentLocations.Add("A", new AlignmentLocation());
+        LoadTransform("UTM84-33N");
 
         ct.TransformModel(TransformFlag.Projection);
 
-        var pvi = CoordinateTransformation.ProfileLocations["A P"].PiList[1];
-        Assert.Equal((new Point3d(1050, 2000, 20), "50.00"), (pvi.NewLocation, pvi.NewStation));
+        // figures from PROJ, EPSG:27700 to EPSG:32633
+        AssertNear(new Point3d(-547138.82, 5815199.84, 100), lineOsgb.StartPoint, 0.05);
+        AssertNear(new Point3d(-546035.70, 5815457.60, 120), lineOsgb.EndPoint, 0.05);
+        AssertNear(new Point3d(-547016.75, 5815274.90, 101), cogoPointOsgb.Location, 0.05);
+        AssertNear(new Point3d(-547138.82, 5815199.84, 10), CoordinateTransformation.ProfileLocations["A P"].PiList[0].NewLocation, 0.05);
+    }
+
+    [Fact]
+    public void TransformModel_VerticalDatum()
+    {
+        var ct = NewDrawing(TransformFlag.VerticalDatum, Osgb, lineOsgb);
+        string models = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"CoreTransformModelTests-{Environment.ProcessId}", "Geoid Models")).FullName;
+        // ISG 1.0 over lat 51..52, lon -1..1, 0.5 degree nodes, rows north to south
+        string Isg(Func<double, double, double> height) => "lat min = 51\nlat max = 52\nlon min = -1\nlon max = 1\ndelta lat = 0.5\ndelta lon = 0.5\nnrows = 3\nncols = 5\nend_of_head\n"
+            + string.Join("\n", new[] { 52, 51.5, 51 }.Select(lat => string.Join(" ", new[] { -1, -0.5, 0, 0.5, 1 }.Select(lon => height(lat, lon).ToString(CultureInfo.InvariantCulture)))));
+        File.WriteAllText(Path.Combine(models, "SOURCE.isg"), Isg((lat, lon) => 45 + 2 * (lat - 51) + (lon + 1)));
+        File.WriteAllText(Path.Combine(models, "TARGET.isg"), Isg((lat, lon) => 40));
+        Environment.SetEnvironmentVariable("AECCCONTENT_DIR", Path.GetDirectoryName(models));
+        var library = GeoidModelLibrary.GetGeoidLibrary();
+        CoordinateTransformation.Settings.Transform_VerticalInterpolation = (int)GeoidElevationTool.VerticalDatumInterpolation.Bilinear;
+        LoadTransform(Osgb, library["SOURCE"], library["TARGET"]);
+
+        ct.TransformModel(TransformFlag.VerticalDatum);
+
+        // PROJ puts the ends at lat 51.503480, lon -0.126748 and lat 51.507743, lon -0.112161 on OSGB36
+        Assert.Equal(106.8802, lineOsgb.StartPoint.Z, 0.001);
+        Assert.Equal(126.9033, lineOsgb.EndPoint.Z, 0.001);
+        Assert.True(TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out string model, out short interpolation, out _));
+        Assert.Equal(("TARGET", (short)0), (model, interpolation));
     }
 }
