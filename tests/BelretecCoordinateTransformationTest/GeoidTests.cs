@@ -134,6 +134,24 @@ public class GeoidTests
         Assert.Equal(45.5 + 1 / 60.0, grid.Min(p => p.Y), 9);
         Assert.Equal(45.5 + 5 / 60.0, grid.Max(p => p.Y), 9);
         Assert.Equal(1.36, grid.Single(p => Math.Abs(p.X - (10 + 3 / 60.0)) < 1e-9 && Math.Abs(p.Y - (45.5 + 3 / 60.0)) < 1e-9).Z, 9);
+
+        // CreateGridx2 on the same area, under a culture whose decimal separator is a comma
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            grid = IsgReader.CreateGridx2(model.FileName, new Point2d(10 + 3 / 60.0, 45.5 + 3 / 60.0), new Point2d(10 + 4 / 60.0, 45.5 + 4 / 60.0), model);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        Assert.Equal(1.36, grid.Single(p => Math.Abs(p.X - (10 + 3 / 60.0)) < 1e-9 && Math.Abs(p.Y - (45.5 + 3 / 60.0)) < 1e-9).Z, 9);
+        Assert.Equal(1.45, grid.Single(p => Math.Abs(p.X - (10 + 4 / 60.0)) < 1e-9 && Math.Abs(p.Y - (45.5 + 4 / 60.0)) < 1e-9).Z, 9);
+
+        // an area reaching south of the grid: the rows end with the file
+        grid = IsgReader.CreateGridx2(model.FileName, new Point2d(10 + 3 / 60.0, 45.5 - 1 / 60.0), new Point2d(10 + 4 / 60.0, 45.5 + 1 / 60.0), model);
+        Assert.Equal(45.5, grid.Min(p => p.Y), 9);
     }
 
     [Fact]
@@ -175,6 +193,11 @@ public class GeoidTests
         var pt = new Point3d(3500, 3500, 0);
         var tool = Setup("OSGB1936.NationalGrid", "OSTN15_OSGM15_DataFile", "Ellipsoid", 0, UnitCode.Meter, pt);
         Assert.Equal(50.0, tool.GetElevationDelta(pt).Z, 9);
+
+        // near the last row of the data file
+        var north = new Point3d(3500, 6500, 0);
+        tool = Setup("OSGB1936.NationalGrid", "OSTN15_OSGM15_DataFile", "Ellipsoid", 0, UnitCode.Meter, north);
+        Assert.Equal(50.0, tool.GetElevationDelta(north).Z, 9);
     }
 
     [Fact]

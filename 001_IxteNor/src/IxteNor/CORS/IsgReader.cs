@@ -10,7 +10,7 @@ namespace IxteNor
         {
 
             FileInfo fileInfo = new FileInfo(fileName);
-            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+            using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
             string modelName = "";
             double minLat = 0.0;
@@ -119,7 +119,7 @@ namespace IxteNor
         internal static bool ReadHeader2(string fileName, ref GeoidModelFile gmf)
         {
             FileInfo fileInfo = new FileInfo(fileName);
-            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+            using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
             string modelName = "";
             double minLat = 0.0;
@@ -209,7 +209,7 @@ namespace IxteNor
             List<Point3d> result = new List<Point3d>();
 
             FileInfo fileInfo = new FileInfo(fileName);
-            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+            using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
             bool bEndHeads = false;
             bEndHeads = false;
@@ -283,9 +283,10 @@ namespace IxteNor
             List<Point3d> result = new List<Point3d>();
 
             FileInfo fileInfo = new FileInfo(fileName);
-            StreamReader sr = new StreamReader(fileInfo.OpenRead());
+            using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
-            double urYAS = 0, urXAS = 0, deltaLat = 0, deltaLon = 0;
+            //north-west node and steps, in degrees, from the header
+            double urYAS = gmf.MinPoint[1], urXAS = gmf.MaxPoint[0], deltaLat = gmf.DeltaLat, deltaLon = gmf.DeltaLon;
 
             while (!sr.EndOfStream)
             {
@@ -314,6 +315,10 @@ namespace IxteNor
 
             for (int j = 0; j < county; j++)
             {
+                if (field1 == null)
+                {
+                    break;
+                }
                 field1 = field1.Trim();
                 field1 = System.Text.RegularExpressions.Regex.Replace(field1, @"\s+", " ");
                 string[] subFields = field1.Split(' ');
@@ -323,7 +328,7 @@ namespace IxteNor
                     try
                     {
                         double lonAs = urYAS + (skipLons + ii) * deltaLon;
-                        double Z = Convert.ToDouble(subFields[(int)skipLons + ii]);
+                        double Z = Convert.ToDouble(subFields[(int)skipLons + ii], CultureInfo.InvariantCulture);
 
                         Point3d p3 = new Point3d(lonAs, latAs, Z);
                         result.Add(p3);

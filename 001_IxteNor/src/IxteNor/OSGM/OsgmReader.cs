@@ -73,6 +73,10 @@ namespace IxteNor
                     for (int j = 0; j < countX; j++)
                     {
                         string field1 = sr.ReadLine();
+                        if (field1 == null)
+                        {
+                            break;
+                        }
                         Utils.WriteLine(field1);
                         string[] fields = field1.Split(',');
                         //Easting,Northing, pos ; 0(EPSG:27700), 1(Cartetian : Easting, metre), 2 (Cartetian: Northing, metre), 3 (Ellipsoidal&GEOID), 4, (Ellipsoidal&GEOID), 5 (height ,metre)
