@@ -30,5 +30,11 @@ public class CoreBaselineTests
 
         line.EndPoint = new Point3d(4, 5, 7);
         Assert.False(CSTestUtils.CheckCurrentDwgResult(TransformFlag.Projection));
+
+        // a drawing with an upper-case extension keeps its file
+        db.Filename = Path.ChangeExtension(db.Filename, ".DWG");
+        File.WriteAllText(db.Filename, "drawing");
+        CSTestUtils.GenerateProjectionBaselineJson();
+        Assert.Equal("drawing", File.ReadAllText(db.Filename));
     }
 }

@@ -78,6 +78,7 @@ public class CoreTransformModelTests
     void Run()
     {
         tin.AddVertices([new Point3d(1000, 2000, 10), new Point3d(1100, 2000, 20), new Point3d(1100, 2100, 30), new Point3d(1000, 2100, 40)]);
+        tin.BreaklinesDefinition.AddStandardBreaklines([new Point3d(1000, 2000, 10), new Point3d(1100, 2100, 30)], 1, 10, 2, 0.1);
         var ct = NewDrawing(TransformFlag.VerticalUnits, Cs, line, circle, cogoPoint, label, lockedPoint, tin);
         CoordinateTransformation.VerticalScale = CivilUtils.GetFootScale(true);
         CoordinateTransformation.StoreTinSurfaceInfos(Application.DocumentManager.MdiActiveDocument, CoordinateTransformation.TinSurfaceInfos);
@@ -138,6 +139,8 @@ public class CoreTransformModelTests
         var surface = CoordinateTransformation.SurfaceLocations["EG"];
         Assert.Equal((tin.GetTerrainProperties().SurfaceArea3D, tin.GeometricExtents.MaxPoint), (surface.NewArea, surface.NewExtents3d.MaxPoint));
         Assert.False(tin.AutoRebuild);
+        var breakline = Assert.Single(tin.Operations.OfType<SurfaceOperationAddBreakline>());
+        Assert.Equal((2, 0.1), (breakline.WeedingDistance, breakline.WeedingAngle));
 
         Assert.True(TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out string model, out short interpolation, out double scale));
         Assert.Equal((CoordinateTransformation.Ellipsoid, (short)-1, s), (model, interpolation, scale));
@@ -170,6 +173,14 @@ public class CoreTransformModelTests
         CoordinateTransformation.PointLocations.Add(1, new PointLocation { OrgLocation = cogoPointOsgb.Location });
         CoordinateTransformation.ProfileLocations.Add("A P", new AlignmentLocation { PiList = [new PointLocation(), new PointLocation()] });
         CoordinateTransformation.AlignmentLocations.Add("A", new AlignmentLocation());
+        // the event points are read inside the caller's transaction, which stays open
+        using (var tr = alignment.Database.TransactionManager.StartTransaction())
+        {
+            new AlignmentEventPoints().ReadEventPoints(alignment);
+            var pvi = new EventPoint { ParentId = profile.ObjectId, Station = 50 };
+            Assert.Same(tr, alignment.Database.TransactionManager.TopTransaction);
+            Assert.Contains(new EventPoint { ParentName = "Profile P", Station = 50 }, new HashSet<EventPoint> { pvi });
+        }
         LoadTransform("UTM84-33N");
 
         ct.TransformModel(TransformFlag.Projection);

@@ -77,8 +77,9 @@ namespace BelretecCoordinateTransformation
                 ct.TransformDrawing(TransformFlag.Projection, csCode, targetCS, null, null, 1.0, false, false);
                 return true;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
+                WriteLineMessage("CallCoordinateSystemTransformation Exception=" + ex.Message);
                 return false;
             }
         }
@@ -148,7 +149,7 @@ namespace BelretecCoordinateTransformation
             }
             ss.ReadSettings();
             string suffix = ss.ToJsonFileName;
-            string toJsonFile = fileName.Replace(".dwg", suffix);
+            string toJsonFile = Path.ChangeExtension(fileName, null) + suffix;
             Utils.WriteLine("GetResultJsonFileNameByDatabase toJsonFile="+toJsonFile);
             return toJsonFile;
         }

@@ -342,6 +342,7 @@ namespace BelretecCoordinateTransformation
                   };
                   SurfaceLocations.Add(tinSurface.Name, surfaceLocation);
                   SurfaceRebuild.Add(tinSurface.ObjectId, tinSurface.AutoRebuild);
+                  tinSurface.UpgradeOpen();
                   tinSurface.AutoRebuild = true;
                 }
 

@@ -18,7 +18,16 @@ namespace BelretecCoordinateTransformation
             Database db = CSTestUtils.CurDoc.Database;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                GeoLocationData geoData = tr.GetObject(db.GeoDataObject, OpenMode.ForRead) as GeoLocationData;
+                GeoLocationData geoData;
+                try
+                {
+                    geoData = tr.GetObject(db.GeoDataObject, OpenMode.ForRead) as GeoLocationData;
+                }
+                catch (Autodesk.AutoCAD.Runtime.Exception)
+                {
+                    // No geolocation data assigned to the drawing
+                    return false;
+                }
                 TypedValue[] values = geoData?.XData?.AsArray() ?? [];
                 int i = Array.FindIndex(values, v => v.TypeCode == 1001 && (string)v.Value == CoordinateTransformation.CSToolApplicationName);
                 if (i < 0 || i + 3 >= values.Length)
@@ -42,6 +51,7 @@ namespace BelretecCoordinateTransformation
         public static Extents3d FindExtents()
         {
             Extents3d extents = new Extents3d();
+            bool empty = true;
             Database db = CSTestUtils.CurDoc.Database;
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
@@ -51,6 +61,12 @@ namespace BelretecCoordinateTransformation
                     try
                     {
                         Extents3d entExtents = (tr.GetObject(id, OpenMode.ForRead) as Entity).GeometricExtents;
+                        if (empty)
+                        {
+                            // a new Extents3d lies at the origin: start from the first entity
+                            extents = entExtents;
+                            empty = false;
+                        }
                         extents.AddPoint(entExtents.MinPoint);
                         extents.AddPoint(entExtents.MaxPoint);
                     }

@@ -35,7 +35,7 @@ public class AlignmentEventPoints : IEquatable<AlignmentEventPoints>
                 double x = 0;
                 double y = 0;
 
-                using (Transaction tr = doc.TransactionManager.TopTransaction)
+                Transaction tr = doc.TransactionManager.TopTransaction; //the caller's, which stays open
                 {
                     foreach (ObjectId oid in alignment.GetSampleLineGroupIds()) //Only one SampleLineGroup on an Alignment object.
                     {
@@ -134,7 +134,7 @@ public class AlignmentEventPoints : IEquatable<AlignmentEventPoints>
     }
 
     public override bool Equals(object? obj) => Equals(obj as AlignmentEventPoints);
-    public override int GetHashCode() => HashCode.Combine(sampleLineEventPoints, profilePVIEventPoints, designSpeedEventPoints, stationEquationEventPoints);
+    public override int GetHashCode() => HashCode.Combine(sampleLineEventPoints.Count, profilePVIEventPoints.Count, designSpeedEventPoints.Count, stationEquationEventPoints.Count);
 }
 
 public class EventPointComparer : Comparer<EventPoint>

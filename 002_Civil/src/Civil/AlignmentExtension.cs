@@ -531,7 +531,7 @@ namespace BelretecCoordinateTransformation.Civil
                 if (!secondStep)
                 {
                     CoordinateTransformation.SkippedDrefs = CoordinateTransformation.SkippedDrefs +
-                        "<tr><td>" + alignment.Name + "</td><tr>";
+                        "<tr><td>" + alignment.Name + "</td></tr>";
                 }
                 return TransformType.Skipped;
             }

@@ -57,7 +57,7 @@ namespace BelretecCoordinateTransformation.Civil
                         {
                             pt2.StyleId = pt.StyleId;
                             try { pt2.SwapIdWith(ptId, true, true); }
-                            catch (Exception ex) { Utils.WriteLine(ex.Message); }
+                            catch (Exception ex) { Utils.WriteLine(ex.Message); return; } //keep the original point: the transaction is not committed
 
                             //Erase original point
                             pt.UpgradeOpen();

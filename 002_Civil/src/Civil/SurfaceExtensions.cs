@@ -191,8 +191,8 @@ namespace BelretecCoordinateTransformation.Civil
                                 VertexCollection = breakline.Vertices,
                                 MidOrdinateDistance = addBreakline.MidOrdinateDistance,
                                 MaximumDistance = addBreakline.MaximumDistance,
-                                WeedingDistance = addBreakline.WeedingDistance == 0.0 ? addBreakline.WeedingDistance : 4,
-                                WeedingAngle = addBreakline.WeedingAngle == 0 ? addBreakline.WeedingAngle : 15.0.ToRadian()
+                                WeedingDistance = addBreakline.WeedingDistance != 0.0 ? addBreakline.WeedingDistance : 4,
+                                WeedingAngle = addBreakline.WeedingAngle != 0 ? addBreakline.WeedingAngle : 15.0.ToRadian()
                             };
                             tinSurfaceInfo.breaklineList.Add(bfh);
                         }
@@ -361,7 +361,7 @@ namespace BelretecCoordinateTransformation.Civil
 
             var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
             var db = doc.Database;
-            var t = doc.TransactionManager.StartTransaction();
+            using var t = doc.TransactionManager.StartTransaction();
             (t.GetObject(db.CurrentSpaceId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)!.AppendEntity(p3d);
             t.AddNewlyCreatedDBObject(p3d, true);
             t.Commit();

@@ -119,7 +119,7 @@ public class AlignmentEntityInfo
     public override int GetHashCode()
     {
         return HashCode.Combine(new { Index, StartStation, EndStation, Type, NameA, NameB, NameC, PointA, PointB, PointC, SubEntName }.GetHashCode(),
-                                listArcRadiusAndSpiralLen.GetHashCode());
+                                listArcRadiusAndSpiralLen.Count);
     }
 }
 

@@ -984,9 +984,9 @@ public class AlignmentUtilities
                 var localElev = pt.Z;
                 var elevOld = prof.PVIs[0].Elevation;
 
-                try
+                foreach (Autodesk.Civil.DatabaseServices.ProfilePVI pvi in prof.PVIs)
                 {
-                    foreach (Autodesk.Civil.DatabaseServices.ProfilePVI pvi in prof.PVIs)
+                    try
                     {
                         x = 0;
                         y = 0;
@@ -995,10 +995,10 @@ public class AlignmentUtilities
 
                         pvi.Elevation = pworld.Z;
                     }
-                }
-                catch (Exception exception)
-                {
-                    Utils.WriteLine(exception.Message);
+                    catch (Exception exception)
+                    {
+                        Utils.WriteLine(exception.Message);
+                    }
                 }
             }
 

@@ -25,7 +25,7 @@ namespace BelretecCoordinateTransformation.Civil
             {
                 Base.WriteLine($"StationOffsetNoException alignmentName={alignment.Name} easting={easting} northing={northing} exception={ex.Message}");
             }
-            return true;
+            return false;
         }
 
         public static void PointLocationNoException(this Civil3D.Alignment alignment, double station, double offset, ref double easting, ref double northing)

@@ -63,7 +63,8 @@ namespace BelretecCoordinateTransformation.Civil
         {
             if (parentId == ObjectId.Null)
                 return;
-            using (var tr = parentId.Database.TransactionManager.TopTransaction)
+            //the caller's transaction, which stays open
+            var tr = parentId.Database.TransactionManager.TopTransaction;
             {
                 DBObject acDBObj = parentId.GetObject(OpenMode.ForRead);
                 if (acDBObj == null)
@@ -102,7 +103,8 @@ namespace BelretecCoordinateTransformation.Civil
         }
         public override int GetHashCode()
         {
-            return HashCode.Combine(ParentId, ParentName, Station, Location);
+            //Equals lets a null parent id match any and compares Station and Location within a tolerance
+            return HashCode.Combine(ParentName);
         }
 
 

@@ -37,7 +37,7 @@ public static class LinearExtensions
     /// <param name="pl"><see cref="Polyline2d"/> instance to transform.</param>
     public static TransformType Transformation(this Polyline2d pl)
     {
-        var trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
+        using var trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
         foreach (ObjectId id in pl)
         {
             Vertex2d vert = trans.GetObject(id, OpenMode.ForWrite) as Vertex2d;
@@ -72,7 +72,7 @@ public static class LinearExtensions
     /// <param name="pl"><see cref="Polyline3d"/> instance to transform.</param>
     public static TransformType Transformation(this Polyline3d pl)
     {
-        var trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
+        using var trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
         foreach (ObjectId id in pl)
         {
             PolylineVertex3d vert = trans.GetObject(id, OpenMode.ForWrite) as PolylineVertex3d;

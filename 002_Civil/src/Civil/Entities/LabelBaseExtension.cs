@@ -78,6 +78,7 @@ namespace BelretecCoordinateTransformation.Civil
             try
             {
                 Point3d oldLocation = label.LabelLocation;
+                Point3d oldPoint = label.Location;
                 try 
                 { 
                     label.Location = PointExtensions.Transform(label.Location);
@@ -89,6 +90,7 @@ namespace BelretecCoordinateTransformation.Civil
                     IxteNor.Utils.WriteLine("TransformationSecondStep for SurfaceSlopeLabel Exception1=" + ex.Message);
                     try
                     {
+                        label.Location = oldPoint; //the first point may have moved already; the displacement moves both
                         Point3d p = oldLocation;
                         Point3d np_g84 = PointExtensions.Transform(p);
                         Vector3d vector = p.GetVectorTo(np_g84);

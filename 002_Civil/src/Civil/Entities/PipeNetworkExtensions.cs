@@ -62,7 +62,7 @@ namespace BelretecCoordinateTransformation.Civil
         /// <returns></returns>
         public static TransformType Transformation(this PressurePipeNetwork ppn) 
         {
-            var ot = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
+            using var ot = HostApplicationServices.WorkingDatabase.TransactionManager.StartOpenCloseTransaction();
             foreach (ObjectId idPipe in ppn.GetPipeIds())
             {
                 var pipe = ot.GetObject(idPipe, OpenMode.ForWrite, false) as PressurePipe;

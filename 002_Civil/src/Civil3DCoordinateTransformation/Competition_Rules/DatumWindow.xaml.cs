@@ -165,7 +165,8 @@ namespace BelretecCoordinateTransformation
 
         private void TargetDatumComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            OkButton.IsEnabled = TargetDatumComboBox.SelectedIndex != CurrentDatumComboBox.SelectedIndex;
+            OkButton.IsEnabled = CurrentDatumComboBox.SelectedIndex != -1 && TargetDatumComboBox.SelectedIndex != -1
+                && TargetDatumComboBox.SelectedIndex != CurrentDatumComboBox.SelectedIndex;
         }
     }
 }

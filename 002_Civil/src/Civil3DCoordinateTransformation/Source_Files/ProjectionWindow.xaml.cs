@@ -247,7 +247,7 @@ namespace BelretecCoordinateTransformation
             }
             catch
             {
-                
+                OkButton.IsEnabled = false;
             }
             finally
             {
@@ -306,13 +306,13 @@ namespace BelretecCoordinateTransformation
 
         public bool IsMontana()
         {
-            if (!_categorizeDictionary.ContainsKey(_sourceCs))
+            if (!_categorizeDictionary.ContainsKey(_sourceCs.ToUpper()))
             {
                 return false;
             }
 
             CoordinateReferenceSystemDefinition csDef = CoordinateReferenceSystemUtil.GetCoordinateReferenceSystem(_sourceCs);  
-            return (_categorizeDictionary[_sourceCs] == "USA, Montana" && csDef.UnitCode != UnitCode.Meter);
+            return (_categorizeDictionary[_sourceCs.ToUpper()] == "USA, Montana" && csDef.UnitCode != UnitCode.Meter);
         }
     }
 }

@@ -34,14 +34,14 @@ namespace BelretecCoordinateTransformation.UT
             if (this == other) return true;
             if (ResultsCollection.OrderBy(result => result.ClassName).SequenceEqual(other.ResultsCollection.OrderBy(result => result.ClassName)))
                 if (PointLocations.OrderBy(kv => kv.Key).SequenceEqual(other.PointLocations.OrderBy(kv => kv.Key)))
-                    if (AlignmentLocations == other.AlignmentLocations || AlignmentLocations.OrderBy(kv => kv.Key).SequenceEqual(other.AlignmentLocations.OrderBy(kv => kv.Key)))
-                        if (ProfileLocations == other.ProfileLocations || ProfileLocations.OrderBy(kv => kv.Key).SequenceEqual(other.ProfileLocations.OrderBy(kv => kv.Key)))
+                    if (AlignmentLocations == other.AlignmentLocations || AlignmentLocations != null && other.AlignmentLocations != null && AlignmentLocations.OrderBy(kv => kv.Key).SequenceEqual(other.AlignmentLocations.OrderBy(kv => kv.Key)))
+                        if (ProfileLocations == other.ProfileLocations || ProfileLocations != null && other.ProfileLocations != null && ProfileLocations.OrderBy(kv => kv.Key).SequenceEqual(other.ProfileLocations.OrderBy(kv => kv.Key)))
                             return SurfaceLocations.OrderBy(kv => kv.Key).SequenceEqual(other.SurfaceLocations.OrderBy(kv => kv.Key));
 
             return false;
         }
         public override bool Equals(object? obj) => Equals(obj as CSTestReport);
-        public override int GetHashCode() => HashCode.Combine(ResultsCollection, PointLocations, AlignmentLocations, ProfileLocations, SurfaceLocations);
+        public override int GetHashCode() => HashCode.Combine(ResultsCollection?.Count, PointLocations?.Count, AlignmentLocations?.Count, ProfileLocations?.Count, SurfaceLocations?.Count);
     }
 
     public class DBEntityInfo : IEquatable<DBEntityInfo?>
