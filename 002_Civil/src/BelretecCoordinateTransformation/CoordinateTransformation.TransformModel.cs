@@ -76,6 +76,7 @@ namespace BelretecCoordinateTransformation
             catch (System.Exception ex)
             {
               AlignmentUtilities.WriteLog("TransformModel second step exception=" + ex.Message + ", Entity Type=" + ent.GetType());
+              TransformResults(ent.GetType().Name).Fail++;
             }
           }
 

@@ -1229,6 +1229,10 @@ namespace BelretecCoordinateTransformation
           rat.Add(ratr);
           tr.AddNewlyCreatedDBObject(ratr, true);
         }
+        else
+        {
+          ratr.Dispose();
+        }
         tr.Commit();
       }
     }
