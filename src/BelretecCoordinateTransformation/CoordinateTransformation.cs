@@ -365,7 +365,6 @@ namespace BelretecCoordinateTransformation
                     Name = alignment.Name + "<br/>" + profile.Name,
                   };
 
-                  var profilePVIs = profile.PVIs;
                   var i = 1;
                   foreach (ProfilePVI pvi in profile.PVIs)
                   {
@@ -487,7 +486,7 @@ namespace BelretecCoordinateTransformation
                         break;
                     }
                     string stationName = $"{ptAbreviation} - {pointIndex}";
-                    if ((int)station.GeometryStationType == 257 || (int)station.GeometryStationType == 258)
+                    if (station.GeometryStationType == AlignmentGeometryPointStationType.Tangent || station.GeometryStationType == AlignmentGeometryPointStationType.EquationIntersection)
                     {
                       //If the point is a point of intersection but is not end or begin of a group of points we can't asign a value to the name
                       //otherwise the name may have the wron value in case of changing the station or aligment parameters
@@ -499,8 +498,7 @@ namespace BelretecCoordinateTransformation
                     }
                     //Else is skipped, not used
                     pointLocation.Name = stationName;
-                    Point3d point31 = new Point3d(station.Location.X, station.Location.Y, 0);
-                    pointLocation.OrgLocation = point31;
+                    pointLocation.OrgLocation = new Point3d(station.Location.X, station.Location.Y, 0);
 
                     pointLocation.OrgStation = ExtenstionClass.GetStationStringWithEquationsNoException(align, station.RawStation);
                     pointLocation.dOrgStation = station.RawStation;
@@ -759,8 +757,7 @@ namespace BelretecCoordinateTransformation
       double curPos_N = 0;
       CivilUtils.PointLocationNoException(alignment, rawStation, 0, ref curPos_E, ref curPos_N);  //this one works
 
-      Point3d newOrgLocation = new Point3d(curPos_E, curPos_N, elevation);
-      pointLocation.NewLocation = newOrgLocation;
+      pointLocation.NewLocation = new Point3d(curPos_E, curPos_N, elevation);
       pointLocation.NewStation = ExtenstionClass.GetStationStringWithEquationsNoException(alignment, rawStation);
     }
 
@@ -775,12 +772,12 @@ namespace BelretecCoordinateTransformation
       {
         using (Autodesk.AutoCAD.DatabaseServices.Transaction tr = doc.TransactionManager.StartTransaction())
         {
-          foreach (ObjectId align in CivilDocument.GetCivilDocument(doc.Database).GetAlignmentIds())
+          foreach (ObjectId alignId in CivilDocument.GetCivilDocument(doc.Database).GetAlignmentIds())
           {
             Autodesk.Civil.DatabaseServices.Alignment alignment = null;
             try
             {
-              alignment = tr.GetObject(align, OpenMode.ForWrite, false) as Autodesk.Civil.DatabaseServices.Alignment;
+              alignment = tr.GetObject(alignId, OpenMode.ForWrite, false) as Autodesk.Civil.DatabaseServices.Alignment;
             }
             catch (System.Exception ex)
             {
@@ -1112,11 +1109,11 @@ namespace BelretecCoordinateTransformation
     {
       if (!ValidLimits)
       {
-        Extents3d ended = en.GeometricExtents;
-        int x = (int)Math.Floor(ended.MinPoint.X);
-        int y = (int)Math.Floor(ended.MinPoint.Y);
-        int width = (int)Math.Ceiling(ended.MaxPoint.X) - x;
-        int height = (int)Math.Ceiling(ended.MaxPoint.Y) - y;
+        Extents3d extents = en.GeometricExtents;
+        int x = (int)Math.Floor(extents.MinPoint.X);
+        int y = (int)Math.Floor(extents.MinPoint.Y);
+        int width = (int)Math.Ceiling(extents.MaxPoint.X) - x;
+        int height = (int)Math.Ceiling(extents.MaxPoint.Y) - y;
         if (MaxRectangle.Contains(new Rectangle(x, y, width, height)))
             return true;
       }

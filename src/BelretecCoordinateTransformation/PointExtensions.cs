@@ -56,7 +56,7 @@ public static class PointExtensions
         {
             SetVerticalDatumTransformLogFlag();
 
-            TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out string sourceGeoidOrHydroModelName, out short verticalInterpolation, out double transformationTolerance);
+            TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out string sourceGeoidOrHydroModelName, out short verticalInterpolation, out double verticalScale);
 
             _geoidElevationTool.SetupTransformation(sourceEm, targetEm, TransformationUtilities.FindExtents(), unitCode, (verticalInterpolation >= 0) ? verticalInterpolation : setting.Transform_VerticalInterpolation, setting.Transform_VerticalInterpolation);
         }
@@ -174,8 +174,7 @@ public static class PointExtensions
         var enumerator = ptCollection.GetEnumerator();
         while (enumerator.MoveNext())
         {
-            var newPt = enumerator.Current;
-            transformPointCollection.Add(newPt.Transform());
+            transformPointCollection.Add(enumerator.Current.Transform());
         }
 
         return transformPointCollection;

@@ -49,8 +49,8 @@ public static class DimensionExtension
     public static TransformType Transformation(this Leader leader)
     {
         Point3d ptStart = leader.StartPoint;
-        Point3d ptTynnefore = ptStart.Transform();
-        var mat = Matrix3d.Displacement(ptStart.GetVectorTo(ptTynnefore));
+        Point3d ptTransformed = ptStart.Transform();
+        var mat = Matrix3d.Displacement(ptStart.GetVectorTo(ptTransformed));
         leader.TransformBy(mat);
 
         return TransformType.Move;
@@ -63,8 +63,8 @@ public static class DimensionExtension
     public static TransformType Transformation(this MLeader leader)
     {
         Point3d ptStart = leader.TextLocation;
-        Point3d ptTynnefore = ptStart.Transform();
-        var mat = Matrix3d.Displacement(ptStart.GetVectorTo(ptTynnefore));
+        Point3d ptTransformed = ptStart.Transform();
+        var mat = Matrix3d.Displacement(ptStart.GetVectorTo(ptTransformed));
         leader.TransformBy(mat);
 
         for (int i = 0; i < leader.LeaderLineCount; ++i)

@@ -20,14 +20,14 @@ public static class MoveRotateExtensions
 
     private static TransformType MoveAndRotate(Entity entity, Point3d p1)
     {
-        Point3d p12 = p1.Transform();
+        Point3d p1Transformed = p1.Transform();
         Point3d p2 = p1 + new Vector3d(100, 0, 0);
         p2 = p2.Transform();
 
-        Matrix3d mat4Mv = Matrix3d.Displacement(p1.GetVectorTo(p12));
+        Matrix3d mat4Mv = Matrix3d.Displacement(p1.GetVectorTo(p1Transformed));
 
-        double deg = p12.GetVectorTo(p2).AngleOnPlane(new Plane(Point3d.Origin, Vector3d.ZAxis));
-        Matrix3d mat4Rotate = Matrix3d.Rotation(deg, Vector3d.ZAxis, p12);
+        double angle = p1Transformed.GetVectorTo(p2).AngleOnPlane(new Plane(Point3d.Origin, Vector3d.ZAxis));
+        Matrix3d mat4Rotate = Matrix3d.Rotation(angle, Vector3d.ZAxis, p1Transformed);
 
         entity.TransformBy(mat4Mv);
         entity.TransformBy(mat4Rotate);

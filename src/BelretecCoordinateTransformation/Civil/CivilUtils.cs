@@ -162,25 +162,19 @@ namespace BelretecCoordinateTransformation.Civil
                         toLayer.Description = toLayerName;
                         toLayer.Color = fromLayer.Color;
 
-                        bool isFrozen = fromLayer.IsFrozen;
-                        toLayer.IsFrozen = isFrozen;
+                        toLayer.IsFrozen = fromLayer.IsFrozen;
 
-                        bool isLocked = fromLayer.IsLocked;
-                        toLayer.IsLocked = isLocked;
+                        toLayer.IsLocked = fromLayer.IsLocked;
 
-                        bool isOff = fromLayer.IsOff;
-                        toLayer.IsOff = isOff;
+                        toLayer.IsOff = fromLayer.IsOff;
 
-                        bool isPlottable = fromLayer.IsPlottable;
-                        toLayer.IsPlottable = isPlottable;
+                        toLayer.IsPlottable = fromLayer.IsPlottable;
 
                         toLayer.LinetypeObjectId = fromLayer.LinetypeObjectId;
 
-                        Autodesk.AutoCAD.DatabaseServices.LineWeight lineWeight = fromLayer.LineWeight;
-                        toLayer.LineWeight = lineWeight;
+                        toLayer.LineWeight = fromLayer.LineWeight;
 
-                        bool viewportVisibilityDefault = fromLayer.ViewportVisibilityDefault;
-                        toLayer.ViewportVisibilityDefault = viewportVisibilityDefault;
+                        toLayer.ViewportVisibilityDefault = fromLayer.ViewportVisibilityDefault;
 
                         var toLayerId = layerTable.Add(toLayer);
                         if (toLayerId.IsValid)
@@ -246,8 +240,7 @@ namespace BelretecCoordinateTransformation.Civil
                 layerName = layerName.Replace("*", givenEntityName);
             }
 
-            var result = TryCopyAcadLayer(objectLayerSetting.LayerName, ref layerName, civilEntity.Database, tr);
-            if (result)
+            if (TryCopyAcadLayer(objectLayerSetting.LayerName, ref layerName, civilEntity.Database, tr))
             {
                 try
                 {
@@ -270,8 +263,7 @@ namespace BelretecCoordinateTransformation.Civil
         {
             try
             {
-                string nameUsedInLayerName = string.Empty;
-                return CreateAndSetLayerBySetting(civilEntity, tr, string.Empty, out nameUsedInLayerName);
+                return CreateAndSetLayerBySetting(civilEntity, tr, string.Empty, out _);
             }
             catch (Exception ex)
             {
@@ -303,19 +295,19 @@ namespace BelretecCoordinateTransformation.Civil
             }
 
             var sampleLineGroupIds = alignment.GetSampleLineGroupIds();
-            foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId objId in sampleLineGroupIds)
+            foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId sampleLineGroupId in sampleLineGroupIds)
             {
-                var sampleLineGroup = tr.GetObject(objId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Civil3D.SampleLineGroup;
+                var sampleLineGroup = tr.GetObject(sampleLineGroupId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Civil3D.SampleLineGroup;
                 if (sampleLineGroup != null)
                 {
                     var givenEntityName = sampleLineGroup.Name;
                     var sampleLineIds = sampleLineGroup.GetSampleLineIds();
                     string layerName = string.Empty;
-                    foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId objId2 in sampleLineIds)
+                    foreach (Autodesk.AutoCAD.DatabaseServices.ObjectId sampleLineId in sampleLineIds)
                     {
                         try
                         {
-                            var sampleLine = tr.GetObject(objId2, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Civil3D.SampleLine;
+                            var sampleLine = tr.GetObject(sampleLineId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite) as Civil3D.SampleLine;
                             if (sampleLine != null)
                             {
                                 if(string.IsNullOrEmpty(layerName))
@@ -590,7 +582,7 @@ namespace BelretecCoordinateTransformation.Civil
             var editor = Acad.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
             bool foundInDrawing = TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out string sourceDatum, out short verticalInterpolation_InDwg, out double verticalUnitScaleForCore);
-            var sourceDatum2 = sourceDatum;
+            var selectedSourceDatum = sourceDatum;
 
             if (foundInDrawing && !string.IsNullOrEmpty(sourceDatum))
             {
@@ -604,14 +596,14 @@ namespace BelretecCoordinateTransformation.Civil
                     UseDefaultValue = true
                 };
 
-                sourceDatum2 = editor.GetString(promptStringOptions).StringResult;
+                selectedSourceDatum = editor.GetString(promptStringOptions).StringResult;
             }
 
             var libraries = IxteNor.GeoidModelLibrary.GetGeoidLibrary();
             IxteNor.GeoidModelFile srcDatum = null;
             foreach (KeyValuePair<string, IxteNor.GeoidModelFile> kvp in libraries)
             {
-                if (kvp.Value.Name == sourceDatum2)
+                if (kvp.Value.Name == selectedSourceDatum)
                 {
                     srcDatum = kvp.Value;
                 }
@@ -623,14 +615,14 @@ namespace BelretecCoordinateTransformation.Civil
                 return false;
             }
 
-            var promptStringOptions2 = new Autodesk.AutoCAD.EditorInput.PromptStringOptions("\nTarget Vertical Datum")
+            var targetDatumPromptOptions = new Autodesk.AutoCAD.EditorInput.PromptStringOptions("\nTarget Vertical Datum")
             {
                 DefaultValue = CoordinateTransformation.Ellipsoid,
                 UseDefaultValue = true
             };
 
-            var pr = editor.GetString(promptStringOptions2);
-            if (sourceDatum2 == pr.StringResult)
+            var pr = editor.GetString(targetDatumPromptOptions);
+            if (selectedSourceDatum == pr.StringResult)
             {
                 CSTestUtils.WriteLineMessage(Resources.Resource.MsgSameVerticalDatum);
                 return false;

@@ -44,27 +44,27 @@ namespace BelretecCoordinateTransformation.Civil
                     if (pt != null)
                     {
                         Point3d insPoint = pt.Location;
-                        ObjectId ptId2 = civDoc.CogoPoints.Add(insPoint, false);
+                        ObjectId newPtId = civDoc.CogoPoints.Add(insPoint, false);
 
-                        if (ptId2 == ObjectId.Null) { return; }
+                        if (newPtId == ObjectId.Null) { return; }
 
                         //Set new CogoPoint with the same properties.
                         uint n = pt.PointNumber;
                         string name = pt.PointName;
-                        CogoPoint pt2 = tx.GetObject(ptId2, OpenMode.ForWrite, false) as CogoPoint;
+                        CogoPoint newPt = tx.GetObject(newPtId, OpenMode.ForWrite, false) as CogoPoint;
 
-                        if (pt2 != null)
+                        if (newPt != null)
                         {
-                            pt2.StyleId = pt.StyleId;
-                            try { pt2.SwapIdWith(ptId, true, true); }
+                            newPt.StyleId = pt.StyleId;
+                            try { newPt.SwapIdWith(ptId, true, true); }
                             catch (Exception ex) { Utils.WriteLine(ex.Message); return; } //keep the original point: the transaction is not committed
 
                             //Erase original point
                             pt.UpgradeOpen();
                             pt.Erase();
 
-                            pt2.PointName = name;
-                            pt2.PointNumber = n;
+                            newPt.PointName = name;
+                            newPt.PointNumber = n;
                         }
                     }
 

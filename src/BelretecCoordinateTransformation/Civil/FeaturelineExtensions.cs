@@ -22,13 +22,13 @@ namespace BelretecCoordinateTransformation.Civil
         public static TransformType Transformation(this FeatureLine fl) 
         {
             if (newfl.Contains(fl.ObjectId)) { return TransformType.Skipped; }
-            string? t = fl.GetType().FullName;
-            if (t == "Autodesk.Civil.DatabaseServices.AutoCorridorFeatureLine" ||
-                t == "Autodesk.Civil.DatabaseServices.AutoFeatureLine")
+            string? typeName = fl.GetType().FullName;
+            if (typeName == "Autodesk.Civil.DatabaseServices.AutoCorridorFeatureLine" ||
+                typeName == "Autodesk.Civil.DatabaseServices.AutoFeatureLine")
             { return TransformType.Automatic; }
 
 
-            if (t == "Autodesk.Civil.DatabaseServices.SurveyFigure") { return TransformType.Skipped; }
+            if (typeName == "Autodesk.Civil.DatabaseServices.SurveyFigure") { return TransformType.Skipped; }
 
 
             try 
@@ -44,7 +44,7 @@ namespace BelretecCoordinateTransformation.Civil
 
         public static void ConvertSurveyFigures(ObjectId oId)
         {
-            ObjectId flId = ObjectId.Null;
+            ObjectId curveId = ObjectId.Null;
             ObjectId styleId = ObjectId.Null;
             string flName = "";
 
@@ -61,7 +61,7 @@ namespace BelretecCoordinateTransformation.Civil
                             Curve curve = entity.BaseCurve;
                             btr.AppendEntity(curve);
                             tx.AddNewlyCreatedDBObject(curve, true);
-                            flId = curve.ObjectId;
+                            curveId = curve.ObjectId;
                             styleId = entity.StyleId;
                             flName = fl.Name;
                             fl.Erase();
@@ -70,14 +70,14 @@ namespace BelretecCoordinateTransformation.Civil
                     }
                 }
             }
-            if (!flId.IsValid) return;
+            if (!curveId.IsValid) return;
             using (var tx = doc.TransactionManager.StartTransaction())
             {
-                ObjectId newFlId = FeatureLine.Create("", flId);
-                if (tx.GetObject(newFlId, OpenMode.ForWrite) is FeatureLine fl1)
+                ObjectId newFlId = FeatureLine.Create("", curveId);
+                if (tx.GetObject(newFlId, OpenMode.ForWrite) is FeatureLine newFeatureLine)
                 {
-                    ((AecBaseMgd.Entity)fl1).StyleId = styleId;
-                    fl1.Name = flName;
+                    ((AecBaseMgd.Entity)newFeatureLine).StyleId = styleId;
+                    newFeatureLine.Name = flName;
                 }
                 tx.Commit();
             }

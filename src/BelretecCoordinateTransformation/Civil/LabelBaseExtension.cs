@@ -56,8 +56,8 @@ namespace BelretecCoordinateTransformation.Civil
                     try
                     {
                         Point3d p = oldLocation;
-                        Point3d np_g84 = PointExtensions.Transform(p);
-                        Vector3d vector = p.GetVectorTo(np_g84);
+                        Point3d transformedPoint = PointExtensions.Transform(p);
+                        Vector3d vector = p.GetVectorTo(transformedPoint);
                         Matrix3d dispText = Matrix3d.Displacement(vector);
                         spotElevationLabel.TransformBy(dispText);
                     }
@@ -92,8 +92,8 @@ namespace BelretecCoordinateTransformation.Civil
                     {
                         label.Location = oldPoint; //the first point may have moved already; the displacement moves both
                         Point3d p = oldLocation;
-                        Point3d np_g84 = PointExtensions.Transform(p);
-                        Vector3d vector = p.GetVectorTo(np_g84);
+                        Point3d transformedPoint = PointExtensions.Transform(p);
+                        Vector3d vector = p.GetVectorTo(transformedPoint);
                         Matrix3d dispText = Matrix3d.Displacement(vector);
                         label.TransformBy(dispText);
                     }

@@ -7,9 +7,9 @@ namespace BelretecCoordinateTransformation.Civil
         public string Name;
         public ObjectId ObjId;
 
-        public NameToObjId(string name1, ObjectId idInput)
+        public NameToObjId(string name, ObjectId idInput)
         {
-            Name = name1;
+            Name = name;
             ObjId = idInput;
         }
     }

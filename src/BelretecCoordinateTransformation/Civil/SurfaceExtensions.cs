@@ -44,7 +44,7 @@ namespace BelretecCoordinateTransformation.Civil
             if ((tinResult & SurfaceResult.Transform) == SurfaceResult.Transform)
                 return TransformType.Automatic;
 
-            if ((tin as Autodesk.Civil.DatabaseServices.Entity)!.IsReferenceObject)
+            if (tin.IsReferenceObject)
             {
                 return TransformType.Skipped;
             }
@@ -127,9 +127,9 @@ namespace BelretecCoordinateTransformation.Civil
 
             foreach (TempEdge tempEdge in edgeSwapList)
             {
-                Point3d point = tempEdge.StartPoint.Transform();
-                Point3d point2 = tempEdge.EndPoint.Transform();
-                Point3d midPoint = point + point.GetVectorTo(point2) * 0.5;
+                Point3d startPoint = tempEdge.StartPoint.Transform();
+                Point3d endPoint = tempEdge.EndPoint.Transform();
+                Point3d midPoint = startPoint + startPoint.GetVectorTo(endPoint) * 0.5;
                 try
                 {
                     tin.SwapEdge(tin.FindEdgeAtXY(midPoint.X, midPoint.Y));

@@ -13,9 +13,9 @@ namespace BelretecCoordinateTransformation.Civil
             {
                 return TransformType.Automatic;
             }
-            Autodesk.AutoCAD.DatabaseServices.Extents3d middlePoint = table.GeometricExtents;
+            Autodesk.AutoCAD.DatabaseServices.Extents3d extents = table.GeometricExtents;
 
-            Point3d point1 = new(middlePoint.MinPoint.X, middlePoint.MaxPoint.Y, 0);
+            Point3d point1 = new(extents.MinPoint.X, extents.MaxPoint.Y, 0);
             Point3d point2 = point1.Transform();
 
             Matrix3d m = Matrix3d.Displacement(point1.GetVectorTo(point2));
