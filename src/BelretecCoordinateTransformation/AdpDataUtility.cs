@@ -64,9 +64,8 @@ namespace BelretecCoordinateTransformation
 
         public static bool VersionCheck()
         {
-            var name = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.FullName.ToLower());
-            var res = name.Any(name => name.Contains("aeccadpmgd"));
-            return res;
+            var names = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.FullName.ToLower());
+            return names.Any(name => name.Contains("aeccadpmgd"));
         }
     }
 }

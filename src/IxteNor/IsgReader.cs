@@ -21,7 +21,7 @@ namespace IxteNor
             double NODATA = 0;
             bool isIsg2 = false;
             string datum = "";
-            double lat1 = 0, lat2 = 0;
+            double deltaLat = 0, deltaLon = 0;
 
             while (!sr.EndOfStream)
             {
@@ -71,10 +71,10 @@ namespace IxteNor
                     maxLon = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "delta lat":
-                    lat1 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
+                    deltaLat = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "delta lon":
-                    lat2 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
+                    deltaLon = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                     break;
                 case "nrows":
                     numRows = Convert.ToInt32(fields[1]);
@@ -97,8 +97,8 @@ namespace IxteNor
             Point2d min = new Point2d(minLat, minLon);
             Point2d max = new Point2d(maxLat, maxLon);
             gmf.GeoidModelType = ModelType.KIsg;
-            gmf.DeltaLon = lat2;
-            gmf.DeltaLat = lat1;
+            gmf.DeltaLon = deltaLon;
+            gmf.DeltaLat = deltaLat;
             gmf.NumberLat = numRows;
             gmf.NumberLong = numCols;
             gmf.MinPoint = min.ToArray();
@@ -107,8 +107,8 @@ namespace IxteNor
             gmf.Datum = datum;
             gmf.NoData = NODATA;
 
-            gmf.DeltaLatI = GeoidModelLibrary.DecimalToArcSecond(lat1);
-            gmf.DeltaLonI = GeoidModelLibrary.DecimalToArcSecond(lat2);
+            gmf.DeltaLatI = GeoidModelLibrary.DecimalToArcSecond(deltaLat);
+            gmf.DeltaLonI = GeoidModelLibrary.DecimalToArcSecond(deltaLon);
             gmf.North = GeoidModelLibrary.DecimalToArcSecond(maxLat);
             gmf.South = GeoidModelLibrary.DecimalToArcSecond(minLat);
             gmf.East = GeoidModelLibrary.DecimalToArcSecond(maxLon);
@@ -212,7 +212,6 @@ namespace IxteNor
             using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
             bool bEndHeads = false;
-            bEndHeads = false;
             while (!sr.EndOfStream && !bEndHeads)
             {
                 string field = sr.ReadLine();
@@ -231,10 +230,10 @@ namespace IxteNor
             int skipLat = Math.Max((gmf.North - urXAS) / gmf.DeltaLatI - 1, 0);
             int skipLon = Math.Max(Math.Abs(llYAS - gmf.West) / gmf.DeltaLonI - 1, 0);
 
-            string field1 = sr.ReadLine();
+            string line = sr.ReadLine();
             for (int i = 0; i < skipLat; i++)
             {
-                field1 = sr.ReadLine();
+                line = sr.ReadLine();
             }
 
             int countx = (urYAS - llYAS) / gmf.DeltaLonI + 4;
@@ -245,13 +244,13 @@ namespace IxteNor
             countx = Math.Min(countx, gmf.NumberLong - skipLon );
             for (int j = 0; j < county; j++)
             {
-                if (field1 == null)
+                if (line == null)
                 {
                     break;
                 }
-                field1 = field1.Trim();
-                field1 = System.Text.RegularExpressions.Regex.Replace(field1, @"\s+", " ");
-                string[] subFields = field1.Split(' ');
+                line = line.Trim();
+                line = System.Text.RegularExpressions.Regex.Replace(line, @"\s+", " ");
+                string[] subFields = line.Split(' ');
                 int latAs = gmf.North - (skipLat + j) * gmf.DeltaLatI;
                 for (int ii = 0; ii < countx; ii++)
                 {
@@ -272,7 +271,7 @@ namespace IxteNor
 
                     }
                 }
-                field1 = sr.ReadLine();
+                line = sr.ReadLine();
             }
             sr.Close();
 
@@ -286,7 +285,7 @@ namespace IxteNor
             using StreamReader sr = new StreamReader(fileInfo.OpenRead());
 
             //north-west node and steps, in degrees, from the header
-            double urYAS = gmf.MinPoint[1], urXAS = gmf.MaxPoint[0], deltaLat = gmf.DeltaLat, deltaLon = gmf.DeltaLon;
+            double westLon = gmf.MinPoint[1], northLat = gmf.MaxPoint[0], deltaLat = gmf.DeltaLat, deltaLon = gmf.DeltaLon;
 
             while (!sr.EndOfStream)
             {
@@ -297,40 +296,40 @@ namespace IxteNor
                 }
             }
 
-            double skipLat = Math.Floor((urXAS - maxPoint.Y ) / deltaLat);
-            double skipLon = Math.Abs(minPoint.X - urYAS) / deltaLon;
+            double skipLat = Math.Floor((northLat - maxPoint.Y ) / deltaLat);
+            double skipLon = Math.Abs(minPoint.X - westLon) / deltaLon;
 
             double skipLons = Math.Floor(skipLon);
 
-            string field1 = sr.ReadLine();
+            string line = sr.ReadLine();
             for (int i = 0; i < skipLat; i++)
             {
-                field1 = sr.ReadLine();
+                line = sr.ReadLine();
             }
 
-            double countx = Math.Ceiling((maxPoint.X - (urYAS + skipLons * deltaLon)) / deltaLon) + 1;
-            double county = Math.Ceiling((urXAS - skipLat * deltaLat - minPoint.Y) / deltaLat) + 1;
+            double countx = Math.Ceiling((maxPoint.X - (westLon + skipLons * deltaLon)) / deltaLon) + 1;
+            double county = Math.Ceiling((northLat - skipLat * deltaLat - minPoint.Y) / deltaLat) + 1;
             county = county < 2 ? 2 : county;
             countx = countx < 2 ? 2 : countx;
 
             for (int j = 0; j < county; j++)
             {
-                if (field1 == null)
+                if (line == null)
                 {
                     break;
                 }
-                field1 = field1.Trim();
-                field1 = System.Text.RegularExpressions.Regex.Replace(field1, @"\s+", " ");
-                string[] subFields = field1.Split(' ');
-                double latAs = urXAS - (skipLat + j) * deltaLat;
+                line = line.Trim();
+                line = System.Text.RegularExpressions.Regex.Replace(line, @"\s+", " ");
+                string[] subFields = line.Split(' ');
+                double lat = northLat - (skipLat + j) * deltaLat;
                 for (int ii = 0; ii < countx; ii++)
                 {
                     try
                     {
-                        double lonAs = urYAS + (skipLons + ii) * deltaLon;
+                        double lon = westLon + (skipLons + ii) * deltaLon;
                         double Z = Convert.ToDouble(subFields[(int)skipLons + ii], CultureInfo.InvariantCulture);
 
-                        Point3d p3 = new Point3d(lonAs, latAs, Z);
+                        Point3d p3 = new Point3d(lon, lat, Z);
                         result.Add(p3);
                     }
                     catch (Exception ex)
@@ -338,7 +337,7 @@ namespace IxteNor
                         Utils.WriteLine(ex.Message);
                     }
                 }
-                field1 = sr.ReadLine();
+                line = sr.ReadLine();
             }
             sr.Close();
 

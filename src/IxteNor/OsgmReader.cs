@@ -33,15 +33,15 @@ namespace IxteNor
         {
             List<Point3d> pointsInput = new List<Point3d>();
 
-            CoordinateReferenceSystemTransformation reTransform = Utils.CSLoad("LL84", "OSGB1936.NationalGrid");
-            CoordinateReferenceSystemTransformation trTransform = Utils.CSLoad("OSGB1936.NationalGrid", "LL84");
+            CoordinateReferenceSystemTransformation toNationalGrid = Utils.CSLoad("LL84", "OSGB1936.NationalGrid");
+            CoordinateReferenceSystemTransformation toLatLong = Utils.CSLoad("OSGB1936.NationalGrid", "LL84");
 
             double x1 = minPoint.X, y1 = minPoint.Y;
-            reTransform.Transform(ref x1, ref y1);
+            toNationalGrid.Transform(ref x1, ref y1);
             Point2d ll = new Point2d(x1, y1);
 
             double x2 = maxPoint.X, y2 = maxPoint.Y;
-            reTransform.Transform(ref x2, ref y2);
+            toNationalGrid.Transform(ref x2, ref y2);
             Point2d ur = new Point2d(x2, y2);
 
             //To Calculate Position in OSGM File
@@ -72,17 +72,17 @@ namespace IxteNor
                 {
                     for (int j = 0; j < countX; j++)
                     {
-                        string field1 = sr.ReadLine();
-                        if (field1 == null)
+                        string line = sr.ReadLine();
+                        if (line == null)
                         {
                             break;
                         }
-                        Utils.WriteLine(field1);
-                        string[] fields = field1.Split(',');
+                        Utils.WriteLine(line);
+                        string[] fields = line.Split(',');
                         //Easting,Northing, pos ; 0(EPSG:27700), 1(Cartetian : Easting, metre), 2 (Cartetian: Northing, metre), 3 (Ellipsoidal&GEOID), 4, (Ellipsoidal&GEOID), 5 (height ,metre)
                         x1 = Convert.ToDouble(fields[1], CultureInfo.InvariantCulture);
                         y1 = Convert.ToDouble(fields[2], CultureInfo.InvariantCulture);
-                        reTransform.Transform(ref x1, ref y1);
+                        toNationalGrid.Transform(ref x1, ref y1);
                         Point3d p3 = new Point3d(Convert.ToDouble(fields[2], CultureInfo.InvariantCulture), Convert.ToDouble(fields[1], CultureInfo.InvariantCulture), Convert.ToDouble(fields[5], CultureInfo.InvariantCulture));
                         pointsInput.Add(p3);
                     }
