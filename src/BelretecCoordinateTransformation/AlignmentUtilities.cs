@@ -45,8 +45,8 @@ public class AlignmentUtilities
     {
         var cons1 = ent.Constraint1;
         var alEntInfo = new AlignmentEntityInfo { Index = index, Type = ent.EntityType };
-        var constraint1Str = ent.GetType().ToString()!.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-        alEntInfo.SubEntName = cons1 + " " + constraint1Str[constraint1Str.Length - 1];
+        var typeNameParts = ent.GetType().ToString()!.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+        alEntInfo.SubEntName = cons1 + " " + typeNameParts[typeNameParts.Length - 1];
         if (ent is AlignmentCurve alignCurveStationRange)
         {
             try
@@ -240,8 +240,7 @@ public class AlignmentUtilities
                         alEntInfo.listArcRadiusAndSpiralLen.Add(alignmentSTS.SpiralOut.Length);
                     }
 
-                    var cons2 = alignmentSTS.Constraint2;
-                    switch (cons2)
+                    switch (alignmentSTS.Constraint2)
                     {
                         case AlignmentSTSConstraintType.BeginHoldEndHold:
                         case AlignmentSTSConstraintType.BeginPIHoldEndHold:
@@ -460,11 +459,11 @@ public class AlignmentUtilities
                 alignmentEntitySegmentSetValue.newValue = targetDoubleValue;
                 alignmentEntitySegmentSetValue.setOK = false;
                 getDoubleProperty.SetValue(objAlignEnt, targetDoubleValue);
-                var alignMentEnt2 = alignment.Entities[alignmentEntityIndex];
+                var entityAfterSet = alignment.Entities[alignmentEntityIndex];
 
-                var objAlignEnt2 = getArcOrSpiralProperty.GetValue(alignMentEnt2);
-                var alignReadValue2 = (double)getDoubleProperty.GetValue(objAlignEnt2)!;
-                if (!alignReadValue2.NotEqual(targetDoubleValue))
+                var subEntityAfterSet = getArcOrSpiralProperty.GetValue(entityAfterSet);
+                var valueAfterSet = (double)getDoubleProperty.GetValue(subEntityAfterSet)!;
+                if (!valueAfterSet.NotEqual(targetDoubleValue))
                 {
                     alignmentEntitySegmentSetValue.setOK = true;
                     return true;
@@ -491,7 +490,7 @@ public class AlignmentUtilities
             return;
         }
 
-        var alignAdjParaTmp = true;
+        var keepAdjustParameter = true;
         var alignmentAdjustParameter = new AlignmentEntityAdjustParameter();
         alignmentAdjustParameters.Add(alignmentAdjustParameter);
         alignmentAdjustParameter.constraintType = c1;
@@ -520,7 +519,7 @@ public class AlignmentUtilities
             case AlignmentEntityType.Line:
                 if (alignMentEnt is AlignmentLine alLine)
                 {
-                    alignAdjParaTmp = false;
+                    keepAdjustParameter = false;
                 }
 
                 break;
@@ -871,15 +870,15 @@ public class AlignmentUtilities
             case AlignmentEntityType.CurveCurve:
             case AlignmentEntityType.CurveCurveCurve:
                 Utils.WriteLine($"SetAlignmentArcRadiusOrSpiralLen missing handling element {alignMentEnt.GetType()} {alignMentEnt.EntityType}\n");
-                alignAdjParaTmp = false;
+                keepAdjustParameter = false;
                 break;
             default:
                 Utils.WriteLine($"SetAlignmentArcRadiusOrSpiralLen missing handling element {alignMentEnt.GetType()} {alignMentEnt.EntityType}\n");
-                alignAdjParaTmp = false;
+                keepAdjustParameter = false;
                 throw new ArgumentOutOfRangeException();
         }
 
-        if (!alignAdjParaTmp)
+        if (!keepAdjustParameter)
         {
             alignmentAdjustParameters.Remove(alignmentAdjustParameter);
         }
@@ -889,7 +888,7 @@ public class AlignmentUtilities
     public static void SetConstraints(AlignmentEntity aEnt, AlignmentEntityInfo aei)
     {
         var type = aEnt.GetType();
-        GetSingleConstraint(aEnt, aei.NameA, aei.PointA);
+        SetSingleConstraint(aEnt, aei.NameA, aei.PointA);
         if (aei.NameB != string.Empty)
         {
             var constraints = type.GetProperty(aei.NameB);
@@ -917,7 +916,7 @@ public class AlignmentUtilities
         }
     }
 
-    public static void GetSingleConstraint(object aEnt, string constraintName, Point2d point)
+    public static void SetSingleConstraint(object aEnt, string constraintName, Point2d point)
     {
         var type = aEnt.GetType();
         if (constraintName == string.Empty)
@@ -947,7 +946,7 @@ public class AlignmentUtilities
 
             var newEnt = constraint.GetValue(aEnt);
 
-            GetSingleConstraint(newEnt!, arrValue[1], point);
+            SetSingleConstraint(newEnt!, arrValue[1], point);
         }
     }
 

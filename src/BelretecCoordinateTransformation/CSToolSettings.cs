@@ -239,8 +239,8 @@ namespace BelretecCoordinateTransformation
             {
                 if (CoordinateTransformation.SourceElevationModel != null && CoordinateTransformation.TargetElevationModel != null)
                 {
-                    var bilinear = CoordinateTransformation.Settings.Transform_VerticalInterpolation == (int)GeoidElevationTool.VerticalDatumInterpolation.Bilinear ? "Bilinear" : "Inverse";
-                    return $"VerticalDatum_{CoordinateTransformation.SourceElevationModel.Name}_{CoordinateTransformation.TargetElevationModel.Name}_{bilinear}";
+                    var interpolation = CoordinateTransformation.Settings.Transform_VerticalInterpolation == (int)GeoidElevationTool.VerticalDatumInterpolation.Bilinear ? "Bilinear" : "Inverse";
+                    return $"VerticalDatum_{CoordinateTransformation.SourceElevationModel.Name}_{CoordinateTransformation.TargetElevationModel.Name}_{interpolation}";
                 }
                 else
                 {

@@ -70,8 +70,8 @@ namespace BelretecCoordinateTransformation
         private void GetCoordinateSystems()
         {
             CatList?.Clear();
-            var cgsSys = CategoryDefinition.LoadAll();
-            if (cgsSys == null)
+            var categories = CategoryDefinition.LoadAll();
+            if (categories == null)
             {
                 System.Diagnostics.Trace.WriteLine("Error: CategoryDefinition.LoadAll() returned null - coordinate system dictionary files may be missing or inaccessible.");
                 MessageBox.Show("Coordinate Reference System definitions could not be loaded. Please verify your installation.",
@@ -79,7 +79,7 @@ namespace BelretecCoordinateTransformation
                 return;
             }
 
-            foreach (CategoryDefinition category in cgsSys)
+            foreach (CategoryDefinition category in categories)
             {
                 if (category.AllIds == null)
                 {
@@ -89,12 +89,12 @@ namespace BelretecCoordinateTransformation
 
                 CatList.Add(category.Id);
 
-                foreach (var csDefinition in category.AllIds)
+                foreach (var csId in category.AllIds)
                 {
-                    CoordinateReferenceSystemDefinition csCode =
-                        CoordinateReferenceSystemDefinition.Load(csDefinition);
-                    if (!_categorizeDictionary.ContainsKey(csCode.Id.ToUpper()))
-                        _categorizeDictionary.Add(csCode.Id.ToUpper(), category.Id);
+                    CoordinateReferenceSystemDefinition csDefinition =
+                        CoordinateReferenceSystemDefinition.Load(csId);
+                    if (!_categorizeDictionary.ContainsKey(csDefinition.Id.ToUpper()))
+                        _categorizeDictionary.Add(csDefinition.Id.ToUpper(), category.Id);
                 }
             }
 
@@ -151,15 +151,15 @@ namespace BelretecCoordinateTransformation
         {
             SystemComboBox.Items.Clear();
             var item = CategoryDefinition.Load(CategoriesComboBox.SelectedItem.ToString());
-            foreach (var csDefinition in item.AllIds)
+            foreach (var csId in item.AllIds)
             {
-                CoordinateReferenceSystemDefinition csCode =
-                    CoordinateReferenceSystemDefinition.Load(csDefinition);
+                CoordinateReferenceSystemDefinition csDefinition =
+                    CoordinateReferenceSystemDefinition.Load(csId);
 
                 ComboBoxItem cbItem = new ComboBoxItem
                 {
-                    Content = csCode.Description,
-                    Tag = csCode.Id
+                    Content = csDefinition.Description,
+                    Tag = csDefinition.Id
                 };
 
                 SystemComboBox.Items.Add(cbItem);

@@ -230,8 +230,7 @@ namespace BelretecCoordinateTransformation.Civil
 
         private static void SweetenAlignmentGeometry(Alignment alignment)
         {
-            var alignNameParamPair = CoordinateTransformation.AlignmentOldInfos.FirstOrDefault(x => x.Key == alignment.Name);
-            AlignmentInfo alignInfo = alignNameParamPair.Value;
+            AlignmentInfo alignInfo = CoordinateTransformation.AlignmentOldInfos.FirstOrDefault(x => x.Key == alignment.Name).Value;
 
             if (alignInfo != null)
             {
@@ -341,10 +340,10 @@ namespace BelretecCoordinateTransformation.Civil
                 {
                     try
                     {
-                        double newEleY = 0;
-                        double newEleX = 0;
-                        CivilUtils.PointLocationNoException(alignment, PVI.RawStation, 0, ref newEleY, ref newEleX);
-                        var pt1 = new Point3d(newEleY, newEleX, PVI.Elevation);
+                        double easting = 0;
+                        double northing = 0;
+                        CivilUtils.PointLocationNoException(alignment, PVI.RawStation, 0, ref easting, ref northing);
+                        var pt1 = new Point3d(easting, northing, PVI.Elevation);
                         var pt2 = pt1.Transform();
 
                         var newElevation = pt2.Z;
@@ -361,7 +360,7 @@ namespace BelretecCoordinateTransformation.Civil
                         }
 
                         var oldLocation = prevProfileLoction.PiList[index];
-                        oldLocation.NewLocation = new Point3d(newEleY, newEleX, PVI.Elevation);
+                        oldLocation.NewLocation = new Point3d(easting, northing, PVI.Elevation);
                         oldLocation.NewStation = alignment.GetStationStringWithEquations(PVI.RawStation);
                     }
                     catch (Exception ex)
@@ -597,9 +596,9 @@ namespace BelretecCoordinateTransformation.Civil
             if (newAlignNameBeforeAdjust != newAlignNameAfterAdjust &&
                 CoordinateTransformation.AlignmentsCopyToSite.ContainsKey(newAlignNameBeforeAdjust))
             {
-                var paramStr = CoordinateTransformation.AlignmentsCopyToSite[newAlignNameBeforeAdjust];
+                var siteName = CoordinateTransformation.AlignmentsCopyToSite[newAlignNameBeforeAdjust];
                 CoordinateTransformation.AlignmentsCopyToSite.Remove(newAlignNameBeforeAdjust);
-                CoordinateTransformation.AlignmentsCopyToSite[newAlignNameAfterAdjust] = paramStr;
+                CoordinateTransformation.AlignmentsCopyToSite[newAlignNameAfterAdjust] = siteName;
             }
         }
 
@@ -924,9 +923,9 @@ namespace BelretecCoordinateTransformation.Civil
         public static Dictionary<string, ProfileEntityInfos> GetProfileEntityInfos(this Alignment alignment)
         {
             var profileInfoDict = new Dictionary<string, ProfileEntityInfos>();
-            foreach (object profileId in alignment.GetProfileIds())
+            foreach (ObjectId profileId in alignment.GetProfileIds())
             {
-                var profileEntityInfos = GetProfileEntityInfos((ObjectId)profileId);
+                var profileEntityInfos = GetProfileEntityInfos(profileId);
                 if (profileEntityInfos != null)
                 {
                     profileInfoDict.Add(profileEntityInfos.profileName, profileEntityInfos);
@@ -939,9 +938,9 @@ namespace BelretecCoordinateTransformation.Civil
         public static Dictionary<string, UT.DBEntityInfo> GetProfileViewInfos(this Alignment alignment, Transaction tr)
         {
             var entDict = new Dictionary<string, UT.DBEntityInfo>();
-            foreach (object profileViewId in alignment.GetProfileViewIds())
+            foreach (ObjectId profileViewId in alignment.GetProfileViewIds())
             {
-                var entInfo = UT.DBEntityInfo.GetDBEntityInfo((ObjectId)profileViewId, tr);
+                var entInfo = UT.DBEntityInfo.GetDBEntityInfo(profileViewId, tr);
                 if (entInfo != null)
                 {
                     entDict.Add(entInfo.CivilEntityName, entInfo);
