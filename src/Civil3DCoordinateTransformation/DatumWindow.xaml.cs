@@ -32,13 +32,13 @@ namespace BelretecCoordinateTransformation
 
             //trans from cgeocs if matched
             string curHeightSystem;
-            short unitValue;
+            short interpolation;
             double unitScaleFactor;
-            bool success = TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out curHeightSystem, out unitValue,
+            bool success = TransformationUtilities.GetLatestVerticalCSTransFromDrawing(out curHeightSystem, out interpolation,
                 out unitScaleFactor);
             if (success)
             {
-                CivilUtils.PrintCmdlineMsgForDatum(curHeightSystem, unitValue);
+                CivilUtils.PrintCmdlineMsgForDatum(curHeightSystem, interpolation);
             }
 
             _flag = TransformFlag.VerticalDatum;
@@ -60,10 +60,10 @@ namespace BelretecCoordinateTransformation
             double minY = minPoint.Y;
             double maxX = maxPoint.X;
             double maxY = maxPoint.Y;
-            var res1=  cst.TransformNoException(ref minX, ref minY);
-            var res2=  cst.TransformNoException(ref maxX, ref maxY);
+            var minTransformed=  cst.TransformNoException(ref minX, ref minY);
+            var maxTransformed=  cst.TransformNoException(ref maxX, ref maxY);
 
-            if (!res1 || !res2)
+            if (!minTransformed || !maxTransformed)
             {
                 CivilUtils.MessageBoxShow("Cannot get the Latitude and Longitude extend of this drawing." );
                 return;

@@ -31,8 +31,8 @@ namespace BelretecCoordinateTransformation
             AdjustAlignmentGeometryCheckBox.IsChecked = settings.Transform_AdjustAlignmentGeometry;
             KeepTransformedAlignmentCheckBox.IsChecked = settings.Transform_KeepTransformedAlignment;
             LocationBaseEventPointsCheckBox.IsChecked = settings.Transform_LocationBaseEventPoints;
-            BilinearRadioButton.IsChecked = settings.Transform_VerticalInterpolation == 0;
-            InverseRadioButton.IsChecked = settings.Transform_VerticalInterpolation == 1;
+            BilinearRadioButton.IsChecked = settings.Transform_VerticalInterpolation == (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Bilinear;
+            InverseRadioButton.IsChecked = settings.Transform_VerticalInterpolation == (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Inverse;
         }
 
         public void CollapseAlignGroup()
@@ -55,7 +55,7 @@ namespace BelretecCoordinateTransformation
             settings.Transform_AdjustAlignmentGeometry = AdjustAlignmentGeometryCheckBox.IsChecked == true;
             settings.Transform_KeepTransformedAlignment = KeepTransformedAlignmentCheckBox.IsChecked == true;
             settings.Transform_LocationBaseEventPoints = LocationBaseEventPointsCheckBox.IsChecked == true;
-            settings.Transform_VerticalInterpolation = InverseRadioButton.IsChecked == true ? 1 : 0;
+            settings.Transform_VerticalInterpolation = InverseRadioButton.IsChecked == true ? (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Inverse : (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Bilinear;
 
             Close();
         }

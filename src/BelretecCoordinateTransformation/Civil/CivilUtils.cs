@@ -478,11 +478,11 @@ namespace BelretecCoordinateTransformation.Civil
                 var keywordGridMethod = CSTestUtils.GetKeyword(Resources.Resource.VerticalDatumGridMethod, listAllowedValues, Resources.Resource.KeywordBilinear);
                 if (keywordGridMethod == Resources.Resource.KeywordBilinear)
                 {
-                    settings.Transform_VerticalInterpolation = 0;
+                    settings.Transform_VerticalInterpolation = (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Bilinear;
                 }
                 else if (keywordGridMethod == Resources.Resource.KeywordInverse)
                 {
-                    settings.Transform_VerticalInterpolation = 1;
+                    settings.Transform_VerticalInterpolation = (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Inverse;
                 }
                 else
                 {
@@ -662,7 +662,7 @@ namespace BelretecCoordinateTransformation.Civil
         {
             if (verticalInterpolation_InDwg >= 0)
             {
-                var method = verticalInterpolation_InDwg == 0 ? Resources.Resource.KeywordBilinear : Resources.Resource.KeywordInverse;
+                var method = verticalInterpolation_InDwg == (int)IxteNor.GeoidElevationTool.VerticalDatumInterpolation.Bilinear ? Resources.Resource.KeywordBilinear : Resources.Resource.KeywordInverse;
                 CSTestUtils.WriteLineMessage($"{Resources.Resource.MsgCurrentSourceVerticalDatum} {sourceDatum}, Datum Grid Interpolation Method is {method}");
             }
             else

@@ -96,8 +96,8 @@ namespace BelretecCoordinateTransformation.Civil
             Point3d minPt = ext.MinPoint;
             Point3d newPoint = PointExtensions.Transform(minPt);
             Vector3d vector = minPt.GetVectorTo(newPoint);
-            Matrix3d newDispPP = Matrix3d.Displacement(vector);
-            interferenceCheck.TransformBy(newDispPP);
+            Matrix3d displacement = Matrix3d.Displacement(vector);
+            interferenceCheck.TransformBy(displacement);
 
             return TransformType.Move;
         }
